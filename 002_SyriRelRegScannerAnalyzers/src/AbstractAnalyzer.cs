@@ -260,7 +260,7 @@ namespace SyriRel.RegScanner.Analyzers
                 AddKeyError(key, description);
             }
 
-            string[] keywords = SyriRel.Ignore.Ignores.keywords;
+            string[] keywords = SyriRel.Ignore.Ignores.get_keywords();
 
             lock (addLocker)
             {
@@ -305,7 +305,7 @@ namespace SyriRel.RegScanner.Analyzers
 
         protected void AddKeyError(string key, string description)
         {
-            string[] keywords = SyriRel.Ignore.Ignores.keywords;
+            string[] keywords = SyriRel.Ignore.Ignores.get_keywords();
 
             // The lock is taken again by the recursive AddValueError and AddKeyError calls below;
             // C# monitors are re-entrant on the same thread, so this does not deadlock.

@@ -11,43 +11,11 @@ namespace SyriRel.Backup
     /// value count, then name, kind and data for each value, then its subkey count, followed by
     /// each subkey recursively in the same format.
     /// </summary>
-    public class Backuper
+    public partial class Backuper
     {
         static string currentBackupDir = "";
-        /// <summary>
-        /// This path is read once, when the type is first used, so later changes to the stored Path
-        /// do not move the backup folder.
-        /// </summary>
-        static string backupsDir = DataStore.Store.Path;
         static int idx=0;
         
-        public static void newBackup()
-        {
-            // The timestamp depends on the current culture. Spaces, slashes and colons are
-            // replaced so that the result is a valid single directory name.
-            currentBackupDir = backupsDir+"Backups/"+DateTime.Now.ToString().Replace(" ", "_").Replace("/", "-").Replace("\\", "-").Replace(":", "-");
-            System.IO.Directory.CreateDirectory(currentBackupDir);
-            // Files inside each backup folder are numbered from 0 upward, one file for each
-            // backup() call.
-            idx = 0;
-        }
-
-        public static void backup(String strRegistrySection)
-        {
-            try
-            {
-                // newBackup must be called first. Otherwise the file goes under "\" plus the
-                // index, and any failure, including a missing key, is silently swallowed.
-                TextWriter tw = new StreamWriter(currentBackupDir + "\\" + idx.ToString() + ".rdb");
-                idx++;
-                writeKey(strRegistrySection, tw);
-                tw.Close();
-
-            }catch(Exception)
-            {
-            }
-        }
-
         private static void readKey(TextReader tr)
         {
 
@@ -143,17 +111,6 @@ namespace SyriRel.Backup
 
         }
 
-        public static void restore(String dir)
-        {
-            // Backup files are replayed in the order Directory.GetFiles returns them. Those
-            // numbered names are not guaranteed to be sorted.
-            foreach (String pathToBackup in Directory.GetFiles(dir))
-            {
-                TextReader tr = new StreamReader(pathToBackup);
-                readKey(tr);
-            }
-        }
-
         private static void writeKey(String key, TextWriter output)
         {
             RegistryKey tmp = RegistryUtil.GetKey(key);
@@ -216,11 +173,6 @@ namespace SyriRel.Backup
                     writeKey(tmp.OpenSubKey(name).Name, output);
                 }
             }
-        }
-
-        public static void remove(String dir)
-        {
-            Directory.Delete(dir,true);
         }
     }
 }

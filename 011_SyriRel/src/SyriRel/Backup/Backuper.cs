@@ -10,7 +10,7 @@ namespace SyriRel.Backup
     /// Static backup flow: newBackup sets the file, backup adds sections to it, archive zips it,
     /// restore unzips and applies.
     /// </summary>
-    public class Backuper
+    public partial class Backuper
     {
         static string currentBackupFile = "";
         /// <summary>

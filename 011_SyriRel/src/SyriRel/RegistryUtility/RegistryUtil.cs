@@ -7,7 +7,7 @@ namespace SyriRel.RegistryUtility
     /// <summary>
     /// The RegistryUtil class provides some useful utilities to access system registry.
     /// </summary>
-    public class RegistryUtil
+    public partial class RegistryUtil
     {
 
         /// <summary>
@@ -226,22 +226,6 @@ namespace SyriRel.RegistryUtility
                 // This closes the hive object; later registry calls reopen hives by path.
                 h.Close();
             }
-        }
-
-        /// <summary>
-        /// Deletes the registry key along with its child keys
-        /// </summary>
-        /// <param name="k">the key that must be deleted</param>
-        public static void DeleteKey(string k)
-        {
-
-            // Throws NullReferenceException if the key does not exist, because GetWritableKey
-            // returns null. Example: "HKEY_CURRENT_USER\\A\\B" deletes the subtree "B" under "A".
-            RegistryKey value = GetWritableKey(k);
-            string valuename = value.Name;
-            value = GetParent(value);
-            string parentname = value.Name;
-            value.DeleteSubKeyTree(valuename.Substring(parentname.Length+1));
         }
 
     }

@@ -1653,7 +1653,7 @@ namespace SyriRel.Controls.Pages
             // Ignores.
             if (dgv.SelectedRows.Count > 0)
             {
-                Ignores.keyword -= dgv.SelectedRows[0].Cells[0].Value.ToString();
+                Ignores.remove_keyword(dgv.SelectedRows[0].Cells[0].Value.ToString());
 
                 IgnoreFiller.createKeywords(ignoreKeywords.Table);
                 dgv.Refresh();
@@ -1672,7 +1672,7 @@ namespace SyriRel.Controls.Pages
                 // An empty input is ignored even after OK is pressed.
                 if (input != "")
                 {
-                    Ignores.keyword += input;
+                    Ignores.add_keyword(input);
 
                     IgnoreFiller.createKeywords(ignoreKeywords.Table);
                     dgv.Refresh();
