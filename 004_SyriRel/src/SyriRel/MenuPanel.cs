@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using SyriRel.Controls.Dialogs;
 using SyriRel.DataStore;
 using SyriRel.Controls;
-using SyriRel.Data;
 
 namespace SyriRel
 {

@@ -6,7 +6,6 @@ using System.IO;
 
 using SyriRel.Settings;
 using SyriRel.DataStore;
-using SyriRel.BugHunter;
 using SyriRel.RegistryUtility;
 
 namespace SyriRelControls

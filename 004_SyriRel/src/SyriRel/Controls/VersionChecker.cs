@@ -8,10 +8,8 @@ using SyriRel.DataStore;
 
 using SyriRel.RegistryUtility;
 using SyriRel.Logger;
-using RSRestorer;
 using System.Collections.Generic;
 using SyriRel.Settings;
-using FastListView;
 
 namespace SyriRel.Controls
 {

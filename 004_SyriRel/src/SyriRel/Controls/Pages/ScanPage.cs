@@ -8,13 +8,12 @@ using System.Windows.Forms;
 using SyriRel.RegScanner;
 using SyriRel.DataStore;
 using SyriRel;
-using SyriRel.RegistryUtility.Helper;
+using static SyriRel.RegistryUtility.Helper;
 using SyriRel.Settings;
 using SyriRel.Ignore;
 using SyriRel.GridViewControl;
 using SyriRel.Controls.Dialogs;
 using SyriRelControls;
-using SyriRelControls.FixData;
 using Thread = System.Threading.Thread;
 
 namespace SyriRel.Controls.Pages

@@ -6,10 +6,7 @@ using System.Data;
 using SyriRel.DataStore;
 using SyriRel.RegistryUtility;
 using SyriRel.Settings;
-using SyriRel.CleanupInfo;
 using SyriRel.GridViewControl;
-using SyriRel.Globalization;
-using PushAPTInformer;
 using SyriRelControls;
 
 
