@@ -26,7 +26,10 @@ namespace SyriRel.Controls
         public enum HoverButtonStyle
         {
             Selectable=0,
-            Clickable=1
+            Clickable=1,
+            Regular=Selectable,
+            Mode=Selectable,
+            Removable=Clickable
         }
 		public HoverTextButton()
 		{
