@@ -2,7 +2,7 @@ using System.Text;
 using System.Diagnostics;
 using SyriRel.RegistryUtility;
 
-namespace RSRegister
+namespace SyriRelControls
 {
     class LocalHelper
     {

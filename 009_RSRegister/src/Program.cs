@@ -1,3 +1,5 @@
+using SyriRelControls;
+
 namespace RSRegister
 {
     class Program

@@ -4,7 +4,8 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Threading;
 using SyriRel.DataStore;
-using Cytebex.Activation;
+using Xionix.Activation;
+using ActivationContext = Xionix.Activation.ActivationContext;
 
 namespace SyriRel.Controls.Pages
 {
