@@ -593,8 +593,17 @@ namespace SyriRel.RegScanner.Analyzers
             }
         }
 
+        /// <summary>
+        /// Runs after fix(): what was not fixed (left unselected) goes to the ignore list, so it is
+        /// not reported again.
+        /// </summary>
         public void ignoreErrors()
         {
+            foreach (AnalyserOutcome res in results)
+            {
+                if (!res.IsFixed)
+                    res.Ignore();
+            }
         }
     }
 }

@@ -103,13 +103,21 @@ namespace SyriRel.RegScanner.Analyzers.Impl
         public override void routine()
         {
             LogManager.Log(Modules.SCAN_SHORTCUTS, " > routine");
-            DriveInfo[] IDI = DriveInfo.GetDrives();
-            string path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.System);
-            // The scan starts at the root of the drive that holds the system folder, for example
-            // C:\.
-            path = Directory.GetDirectoryRoot(path);
+            try
+            {
+                DriveInfo[] IDI = DriveInfo.GetDrives();
+                string path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.System);
+                // The scan starts at the root of the drive that holds the system folder, for
+                // example C:\. Without a system folder (Mono gives "") the lookup throws and is
+                // logged, and the scan goes on with the next analyzer.
+                path = Directory.GetDirectoryRoot(path);
 
-            process(path);
+                process(path);
+            }
+            catch (Exception ex)
+            {
+                LogManager.Log(Modules.SCAN_SHORTCUTS, ex);
+            }
             LogManager.Log(Modules.SCAN_SHORTCUTS, " < routine");
         }
 
