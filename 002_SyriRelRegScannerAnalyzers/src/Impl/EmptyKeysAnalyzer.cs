@@ -84,9 +84,9 @@ namespace SyriRel.RegScanner.Analyzers.Impl
             
             foreach (string s in k.GetSubKeyNames())
             {
-                // .DEFAULT is skipped; every other loaded hive, including the class hives, is
-                // scanned.
-                if (s == ".DEFAULT") continue;
+                // .DEFAULT is skipped (in any case, as Mono gives key names in lower case); every
+                // other loaded hive, including the class hives, is scanned.
+                if (s.ToUpper() == ".DEFAULT") continue;
                 try
                 {
                     process(k.OpenSubKey(s));

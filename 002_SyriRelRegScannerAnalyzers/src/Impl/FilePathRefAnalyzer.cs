@@ -74,8 +74,9 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                         Current = item.ToString();
                     try
                     {
-                        // Keys of this program's own are skipped along with their whole subtree.
-                        if (item.Name.Contains("SyriRel")) continue;
+                        // Keys of this program's own are skipped along with their whole subtree;
+                        // the match ignores case, as Mono gives key names in lower case.
+                        if (item.Name.ToLower().Contains("syrirel")) continue;
                         String[] childs = item.GetSubKeyNames();
                         String[] values = item.GetValueNames();
                         foreach (String act in childs)
