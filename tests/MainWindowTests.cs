@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SyriRel.Controls;
+using SyriRel.Controls.Pages;
+using SyriRel.RegistryUtility;
+using Xunit;
+
+namespace SyriRel.Tests
+{
+    // The main window as Program starts it: the menu's tabs and the left items switch pages.
+    public class MainWindowTests
+    {
+        internal static string[] Captions(Control left)
+        {
+            return left.Controls.OfType<HoverTextButton>().Select(b => b.Caption).ToArray();
+        }
+
+        internal static Control Page(Form form)
+        {
+            return form.Controls.OfType<MainPanel>().Single().Controls.Cast<Control>().Single(c => c.Visible);
+        }
+
+        internal static void Click(Control control)
+        {
+            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
+        [Fact]
+        public void TabsAndLeftItemsSwitchPagesAndCloseEndsTheWindow()
+        {
+            RegistryUtil.CreateKey(@"HKLM\SOFTWARE\SyriRel\Dashboard");
+            MainForm form = new MainForm();
+            form.Show();
+            LeftPanel left = form.Controls.OfType<LeftPanel>().Single();
+            Assert.Equal(new System.Drawing.Size(750, 500), form.ClientSize);
+            Assert.Equal(new[] { "Registry Scan", "Scan Results", "Ignore List", "Defrag Registry" }, Captions(left));
+            Assert.IsType<ScanPage>(Page(form));
+
+            MenuPanel menu = form.Controls.OfType<MenuPanel>().Single();
+            menu.SelectTabProgrammatically("backup_tab");
+            Assert.Equal(new[] { "Restore", "Remove" }, Captions(left));
+            Assert.IsType<BackupPage>(Page(form));
+            menu.SelectTabProgrammatically("startup_tab");
+            Assert.IsType<StartupPage>(Page(form));
+            menu.SelectTabProgrammatically("settings_tab");
+            Assert.Equal("Version Updates", Captions(left)[3]);
+            Assert.IsType<SettingsPage>(Page(form));
+
+            MessageDispatcher.SendMessage("go_select_scan", null);
+            Assert.IsType<ScanPage>(Page(form));
+            Click(left.Controls.OfType<HoverTextButton>().Single(b => b.Caption == "Ignore List"));
+            Assert.True(left.Controls.OfType<HoverTextButton>().Single(b => b.Caption == "Ignore List").Selected);
+
+            Click(form.Controls.OfType<TopPanel>().Single().Controls["btnClose"]);
+            Assert.True(form.IsDisposed);
+        }
+    }
+}
