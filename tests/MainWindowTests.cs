@@ -12,6 +12,11 @@ namespace SyriRel.Tests
     // The main window as Program starts it: the menu's tabs and the left items switch pages.
     public class MainWindowTests
     {
+        static MainWindowTests()
+        {
+            SyriRel.Logger.LogManager.Init("t");
+        }
+
         internal static string[] Captions(Control left)
         {
             return left.Controls.OfType<HoverTextButton>().Select(b => b.Caption).ToArray();
@@ -25,6 +30,30 @@ namespace SyriRel.Tests
         internal static void Click(Control control)
         {
             typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
+        /// <summary>
+        /// Runs action and answers each modal dialog it opens (YNDialog and its kin, MessageBox)
+        /// with answer; returns the texts those dialogs showed.
+        /// </summary>
+        internal static string Answer(DialogResult answer, Action action)
+        {
+            string seen = "";
+            Timer timer = new Timer();
+            timer.Interval = 50;
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray())
+                {
+                    // Mono's MessageBox draws its text itself, from the field msgbox_text.
+                    FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                    seen += f.Text + ": " + (text != null ? text.GetValue(f) : "") + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)) + "\n";
+                    f.DialogResult = answer;
+                }
+            };
+            timer.Start();
+            try { action(); } finally { timer.Stop(); }
+            return seen;
         }
 
         [Fact]
