@@ -17,7 +17,7 @@ namespace SyriRel.Tests
     // The scan engine as the window drives it: Scanner.Instance on a registry planted with findings.
     public class EngineTests
     {
-        const string CR = @"HKEY_CLASSES_ROOT\", LM = @"HKEY_LOCAL_MACHINE\", Gone = @"C:\gone\x.exe",
+        internal const string CR = @"HKEY_CLASSES_ROOT\", LM = @"HKEY_LOCAL_MACHINE\", Gone = @"C:\gone\x.exe",
             Com = CR + @"CLSID\{11111111-2222-3333-4444-555555555555}\InprocServer32",
             Mru = @"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Explorer\ComDlg32\OpenSaveMRU\srt",
             Fw = LM + @"SYSTEM\ControlSet001\Services\SharedAccess\Parameters\FirewallPolicy\FirewallRules";
@@ -34,7 +34,7 @@ namespace SyriRel.Tests
             LogManager.Init("t");
         }
 
-        static void Plant()
+        internal static void Plant()
         {
             RegistryUtil.DeleteKey(@"HKLM\SOFTWARE\SyriRel\Ignore");
             RegistryUtil.DeleteKey(@"HKLM\SOFTWARE\SyriRel\BlackList");

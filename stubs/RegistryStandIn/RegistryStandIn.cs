@@ -1,7 +1,8 @@
 // Stand-in for what Windows and the SyriRel installer leave in the registry, which a fresh Mono
 // registry lacks. Writes, where missing: HKLM\SOFTWARE\SyriRel with the installer's values (Path is
 // the folder of this program, the URLs point at 127.0.0.1), its Dashboard key, the start-menu .url
-// files UpgradeShortcut names, and the empty Windows keys the analyzers and pages open.
+// files UpgradeShortcut names, the empty Windows keys the analyzers and pages open, and the
+// placeholder RSDefrag.exe (stubs/RSDefrag.exe) in the install folder.
 // No findings, no licence key. Usage: RegistryStandIn.exe DATA_FOLDER [PORT]
 using System;
 using System.IO;
@@ -30,6 +31,12 @@ namespace RegistryStandIn
                 syriRel.SetValue("UpgradeShortcut", Path.Combine(startMenu, "Upgrade SyriRel.url"));
             }
             syriRel.CreateSubKey("Dashboard").Close();
+            string defrag = Path.Combine((string)syriRel.GetValue("Path"), "RSDefrag.exe");
+            if (!File.Exists(defrag))
+            {
+                using (Stream from = typeof(Program).Assembly.GetManifestResourceStream("RSDefrag.exe"), to = File.Create(defrag))
+                    from.CopyTo(to);
+            }
             syriRel.Close();
 
             foreach (string key in new[] {

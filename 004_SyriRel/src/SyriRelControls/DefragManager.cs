@@ -7,6 +7,7 @@ using System.IO;
 using SyriRel.Settings;
 using SyriRel.DataStore;
 using SyriRel.RegistryUtility;
+using SyriRel.Logger;
 
 namespace SyriRelControls
 {
@@ -90,7 +91,11 @@ namespace SyriRelControls
                     {
                         // Get list of all files that does not have an extension
                         ArrayList entries = new ArrayList();
-                        string[] dirs = Directory.GetFiles(Environment.SystemDirectory);
+                        // Mono has no system folder (SystemDirectory is "") and listing "" throws:
+                        // that is logged and the list stays empty.
+                        string[] dirs = new string[0];
+                        try { dirs = Directory.GetFiles(Environment.SystemDirectory); }
+                        catch (ArgumentException ex) { LogManager.Log(Modules.ERRORS, ex); }
                         foreach (string d in dirs)
                         {
                             if (!d.Contains("."))
