@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 using System.Windows.Forms;
 using SyriRel.Controls;
 using SyriRel.Controls.Pages;
@@ -39,7 +41,7 @@ namespace SyriRel.Tests
         internal static string Answer(DialogResult answer, Action action)
         {
             string seen = "";
-            Timer timer = new Timer();
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
             timer.Interval = 50;
             timer.Tick += delegate
             {
@@ -56,34 +58,63 @@ namespace SyriRel.Tests
             return seen;
         }
 
+        /// <summary>
+        /// Opens a main window and runs body on it. MainForm names its thread, which a thread
+        /// allows once: each window runs on an STA thread of its own.
+        /// </summary>
+        internal static void Window(Action<MainForm> body)
+        {
+            ExceptionDispatchInfo error = null;
+            Thread t = new Thread(() =>
+            {
+                try
+                {
+                    using (MainForm f = new MainForm())
+                    {
+                        f.Show();
+                        body(f);
+                    }
+                }
+                catch (Exception e)
+                {
+                    error = ExceptionDispatchInfo.Capture(e);
+                }
+            });
+            t.SetApartmentState(ApartmentState.STA);
+            t.Start();
+            t.Join();
+            if (error != null) error.Throw();
+        }
+
         [Fact]
         public void TabsAndLeftItemsSwitchPagesAndCloseEndsTheWindow()
         {
             RegistryUtil.CreateKey(@"HKLM\SOFTWARE\SyriRel\Dashboard");
-            MainForm form = new MainForm();
-            form.Show();
-            LeftPanel left = form.Controls.OfType<LeftPanel>().Single();
-            Assert.Equal(new System.Drawing.Size(750, 500), form.ClientSize);
-            Assert.Equal(new[] { "Registry Scan", "Scan Results", "Ignore List", "Defrag Registry" }, Captions(left));
-            Assert.IsType<ScanPage>(Page(form));
+            Window(form =>
+            {
+                LeftPanel left = form.Controls.OfType<LeftPanel>().Single();
+                Assert.Equal(new System.Drawing.Size(750, 500), form.ClientSize);
+                Assert.Equal(new[] { "Registry Scan", "Scan Results", "Ignore List", "Defrag Registry" }, Captions(left));
+                Assert.IsType<ScanPage>(Page(form));
 
-            MenuPanel menu = form.Controls.OfType<MenuPanel>().Single();
-            menu.SelectTabProgrammatically("backup_tab");
-            Assert.Equal(new[] { "Restore", "Remove" }, Captions(left));
-            Assert.IsType<BackupPage>(Page(form));
-            menu.SelectTabProgrammatically("startup_tab");
-            Assert.IsType<StartupPage>(Page(form));
-            menu.SelectTabProgrammatically("settings_tab");
-            Assert.Equal("Version Updates", Captions(left)[3]);
-            Assert.IsType<SettingsPage>(Page(form));
+                MenuPanel menu = form.Controls.OfType<MenuPanel>().Single();
+                menu.SelectTabProgrammatically("backup_tab");
+                Assert.Equal(new[] { "Restore", "Remove" }, Captions(left));
+                Assert.IsType<BackupPage>(Page(form));
+                menu.SelectTabProgrammatically("startup_tab");
+                Assert.IsType<StartupPage>(Page(form));
+                menu.SelectTabProgrammatically("settings_tab");
+                Assert.Equal("Version Updates", Captions(left)[3]);
+                Assert.IsType<SettingsPage>(Page(form));
 
-            MessageDispatcher.SendMessage("go_select_scan", null);
-            Assert.IsType<ScanPage>(Page(form));
-            Click(left.Controls.OfType<HoverTextButton>().Single(b => b.Caption == "Ignore List"));
-            Assert.True(left.Controls.OfType<HoverTextButton>().Single(b => b.Caption == "Ignore List").Selected);
+                MessageDispatcher.SendMessage("go_select_scan", null);
+                Assert.IsType<ScanPage>(Page(form));
+                Click(left.Controls.OfType<HoverTextButton>().Single(b => b.Caption == "Ignore List"));
+                Assert.True(left.Controls.OfType<HoverTextButton>().Single(b => b.Caption == "Ignore List").Selected);
 
-            Click(form.Controls.OfType<TopPanel>().Single().Controls["btnClose"]);
-            Assert.True(form.IsDisposed);
+                Click(form.Controls.OfType<TopPanel>().Single().Controls["btnClose"]);
+                Assert.True(form.IsDisposed);
+            });
         }
     }
 }

@@ -33,8 +33,7 @@ namespace SyriRel.Tests
             SyriRel.Logger.LogManager.Init("t");
         }
 
-        // A window on the scan tab, every category on and no findings kept from earlier tests. MainForm
-        // names its thread, which a thread allows once: each window runs on a thread of its own.
+        // A window on the scan tab, every category on and no findings kept from earlier tests.
         static void Window(Action<MainForm> body, bool plant = true)
         {
             if (plant) EngineTests.Plant();
@@ -43,26 +42,7 @@ namespace SyriRel.Tests
                 a.cleanUp();
                 a.Enabled = true;
             }
-            ExceptionDispatchInfo error = null;
-            Thread t = new Thread(() =>
-            {
-                try
-                {
-                    using (MainForm f = new MainForm())
-                    {
-                        f.Show();
-                        body(f);
-                    }
-                }
-                catch (Exception e)
-                {
-                    error = ExceptionDispatchInfo.Capture(e);
-                }
-            });
-            t.SetApartmentState(ApartmentState.STA);
-            t.Start();
-            t.Join();
-            error?.Throw();
+            MainWindowTests.Window(body);
         }
 
         static Panel Shown(Form f)
