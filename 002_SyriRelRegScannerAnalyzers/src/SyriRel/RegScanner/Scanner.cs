@@ -168,6 +168,9 @@ namespace SyriRel.RegScanner
         public void Scan()
         {
             ran = true;
+            // Reset before the thread starts, as Fix does, so a poller never sees the previous
+            // run's end as this one's.
+            CurrentAnalyzer = 0;
             thread = new System.Threading.Thread(ThreadRoutine);
             thread.Start();
         }
