@@ -15,6 +15,8 @@ namespace SyriRel.Tests
         static MainWindowTests()
         {
             SyriRel.Logger.LogManager.Init("t");
+            // Backuper and BackupsFiller read the install Path once: the one EngineTests sets.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EngineTests).TypeHandle);
         }
 
         internal static string[] Captions(Control left)

@@ -113,7 +113,7 @@ namespace SyriRel.Controls.Pages
                 backupView.Top = 75;
                 backupView.Name = "gvBackup";
                 backupView.Table = new DataTable();
-                backupView.Table.Columns.AddRange(new DataColumn[] { new DataColumn("Date"), new DataColumn("Backup") });
+                backupView.Table.Columns.AddRange(new DataColumn[] { new DataColumn("Date", typeof(DateTime)), new DataColumn("Backup") });
                 BackupsFiller.create(backupView.Table);
                 if (backupView.GetDataGrid().Rows.Count > 0)
                 {

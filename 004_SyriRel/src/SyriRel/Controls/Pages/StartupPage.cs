@@ -271,16 +271,13 @@ namespace SyriRel.Controls.Pages
                     if ( dg.SelectedRows[ 0 ].Cells[ 3 ].Value.ToString() == "Disabled" )
                     {
                         StartupFiller.EnableItem( dg.SelectedRows[ 0 ] );
-                        // The bound table and the visible cell are both updated so the new status
-                        // shows without a refill. Using the grid row index as the table row index
-                        // holds only while the view keeps table order.
-                        gv.Table.Rows[ dg.SelectedRows[ 0 ].Index ][ 3 ] = "Enabled";
+                        // The visible cell writes through to its row of the bound table, so the new
+                        // status shows without a refill, whatever column the grid is sorted by.
                         dg.SelectedRows[ 0 ].Cells[ 3 ].Value = "Enabled";
                     }
                     else
                     {
                         StartupFiller.DisableItem( dg.SelectedRows[ 0 ] );
-                        gv.Table.Rows[ dg.SelectedRows[ 0 ].Index ][ 3 ] = "Disabled";
                         dg.SelectedRows[ 0 ].Cells[ 3 ].Value = "Disabled";
                     }
 
