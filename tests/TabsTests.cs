@@ -37,26 +37,15 @@ namespace SyriRel.Tests
 
         static DataGridView Open(string tab, string grid)
         {
-            RegistryUtil.CreateKey(@"HKLM\SOFTWARE\SyriRel\Dashboard");
-            form = new MainForm();
-            form.Show();
             left = form.Controls.OfType<LeftPanel>().Single();
             form.Controls.OfType<MenuPanel>().Single().SelectTabProgrammatically(tab);
             return ((GridControl)MainWindowTests.Page(form).Controls.Find(grid, true)[0]).GetDataGrid();
         }
 
-        // MainForm names its thread, which a thread allows once: each test runs on a thread of its own.
         static void OnOwnThread(Action test)
         {
-            Exception error = null;
-            Thread t = new Thread(() =>
-            {
-                try { test(); form.Close(); }
-                catch (Exception e) { error = e; }
-            });
-            t.Start();
-            t.Join();
-            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+            RegistryUtil.CreateKey(@"HKLM\SOFTWARE\SyriRel\Dashboard");
+            MainWindowTests.Window(f => { form = f; test(); });
         }
 
         static void Click(string caption)
