@@ -38,6 +38,9 @@ namespace RSAgent
                     RegistryKey rsKey = RegistryUtil.GetWritableKey(@"HKLM\SOFTWARE\SyriRel");
                     rsKey.SetValue("cwr", "true");
                     rsKey.DeleteValue("cwr");
+                    // Mono keeps registry writes in memory until the key is flushed or closed:
+                    // closing it makes the write, and so the test, happen here.
+                    rsKey.Close();
                     hideagent = true;
                 }
                 catch { }

@@ -41,7 +41,7 @@ namespace RSListener
                             {
                                 // Throws if the key or its Path value is absent; the inner catch
                                 // swallows that and the next pass retries.
-                                string syriRelPath = RegistryUtil.GetKey(@"HKLM\SOFTWARE\SyriRel").GetValue("Path").ToString() + @"\SyriRel.exe";
+                                string syriRelPath = Path.Combine(RegistryUtil.GetKey(@"HKLM\SOFTWARE\SyriRel").GetValue("Path").ToString(), "SyriRel.exe");
                                 Process pr = new Process();
                                 pr.StartInfo.FileName = syriRelPath;
                                 pr.StartInfo.Arguments = " -scan";
