@@ -34,6 +34,14 @@ namespace SyriRel.Tests
             LogManager.Init("t");
         }
 
+        /// <summary>
+        /// Every test class starts here, as Program starts from the installed Path: Backuper,
+        /// BackupsFiller and LogManager read that Path once, when first used.
+        /// </summary>
+        internal static void Setup()
+        {
+        }
+
         internal static void Plant()
         {
             RegistryUtil.DeleteKey(@"HKLM\SOFTWARE\SyriRel\Ignore");

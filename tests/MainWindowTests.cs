@@ -16,9 +16,7 @@ namespace SyriRel.Tests
     {
         static MainWindowTests()
         {
-            SyriRel.Logger.LogManager.Init("t");
-            // Backuper and BackupsFiller read the install Path once: the one EngineTests sets.
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EngineTests).TypeHandle);
+            EngineTests.Setup();
         }
 
         internal static string[] Captions(Control left)

@@ -30,7 +30,7 @@ namespace SyriRel.Tests
 
         static ScanPageTests()
         {
-            SyriRel.Logger.LogManager.Init("t");
+            EngineTests.Setup();
         }
 
         // A window on the scan tab, every category on and no findings kept from earlier tests.

@@ -27,7 +27,7 @@ namespace SyriRel.Tests
 
         static SerialTests()
         {
-            SyriRel.Logger.LogManager.Init("t");
+            EngineTests.Setup();
             Environment.SetEnvironmentVariable("SYRIREL_BROWSER_LOG", Browser);
         }
 

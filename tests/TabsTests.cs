@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -28,9 +27,7 @@ namespace SyriRel.Tests
 
         static TabsTests()
         {
-            // Backuper and BackupsFiller read the install Path once: the one EngineTests sets.
-            RuntimeHelpers.RunClassConstructor(typeof(EngineTests).TypeHandle);
-            SyriRel.Logger.LogManager.Init("t");
+            EngineTests.Setup();
             Backups = Store.Path + "Backups";
         }
 
