@@ -73,7 +73,8 @@ namespace SyriRelUpdater
 				{
 					if (!s.EndsWith("SyriRelUpdater.exe"))
 					{
-						string d = Store.Path + @"\" + s.Substring(s.LastIndexOf(@"\") + 1);
+						// Path.GetFileName: under Mono the names GetFiles gives keep the caller's prefix, "\" included.
+						string d = Store.Path + @"\" + Path.GetFileName(s);
 						if (File.Exists(d)) { File.Delete(d); }
 						File.Copy(s, d);
 					}

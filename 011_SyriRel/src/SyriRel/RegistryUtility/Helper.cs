@@ -94,9 +94,16 @@ namespace SyriRel.RegistryUtility
 
             foreach (Process next in AllProcesses)
             {
-                if (next.ProcessName == name)
+                try
                 {
-                    next.Kill();
+                    if (next.ProcessName == name)
+                    {
+                        next.Kill();
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                    // Under Mono a process that has exited since the list was taken throws here.
                 }
             }
         }
@@ -107,11 +114,17 @@ namespace SyriRel.RegistryUtility
 
             foreach (Process next in AllProcesses)
             {
-                if (next.ProcessName == name)
+                try
                 {
-                    return true;
+                    if (next.ProcessName == name)
+                    {
+                        return true;
+                    }
                 }
-
+                catch (InvalidOperationException)
+                {
+                    // Under Mono a process that has exited since the list was taken throws here.
+                }
             }
 
             return false;

@@ -1,0 +1,313 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using ICSharpCode.SharpZipLib.Zip;
+using Microsoft.Win32;
+using SyriRel.Controls;
+using SyriRel.DataStore;
+using SyriRel.Logger;
+using SyriRel.RegistryUtility;
+using SyriRel.Settings;
+using Xunit;
+
+namespace SyriRel.Tests
+{
+    // The Settings tab as the window drives it, against a server of the test's own at update_url and report_url.
+    public class SettingsTests
+    {
+        const string LM = @"HKEY_LOCAL_MACHINE\SOFTWARE\SyriRel";
+        static readonly string Site, Bin = Path.GetDirectoryName(typeof(SettingsTests).Assembly.Location);
+
+        static SettingsTests()
+        {
+            // Path (Store.Path) is EngineTests' folder; the logs go there too.
+            RuntimeHelpers.RunClassConstructor(typeof(EngineTests).TypeHandle);
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            Site = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Registry.SetValue(LM, "update_url", Site + "/update.xml");
+            Registry.SetValue(LM, "report_url", Site + "/report");
+            RegistryUtil.CreateKey(@"HKLM\SOFTWARE\SyriRel\Dashboard");
+            VersionChecker.RootVersion = typeof(MainForm).Assembly.GetName().Version;
+            // Mono writes the registry files a few seconds late: the updater processes read Path.
+            Registry.LocalMachine.OpenSubKey(@"SOFTWARE\SyriRel").Flush();
+        }
+
+        /// <summary>
+        /// Answers GET with files[path] and keeps the body of each POST, until disposed.
+        /// </summary>
+        static HttpListener Serve(Dictionary<string, byte[]> files, List<byte[]> posts = null)
+        {
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add(Site + "/");
+            server.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    for (;;)
+                    {
+                        HttpListenerContext c = server.GetContext();
+                        MemoryStream body = new MemoryStream();
+                        c.Request.InputStream.CopyTo(body);
+                        if (posts != null) posts.Add(body.ToArray());
+                        byte[] answer = files != null ? files[c.Request.Url.AbsolutePath] : new byte[0];
+                        c.Response.KeepAlive = false;
+                        c.Response.OutputStream.Write(answer, 0, answer.Length);
+                        c.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            return server;
+        }
+
+        static Dictionary<string, byte[]> Feed(string elements, params string[] package)
+        {
+            string d = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(d);
+            foreach (string name in package) File.WriteAllText(Path.Combine(d, name), name);
+            new FastZip().CreateZip(d + ".zip", d, false, "");
+            return new Dictionary<string, byte[]> { { "/update.xml", Encoding.UTF8.GetBytes("<feed>" + elements + "</feed>") }, { "/p.zip", File.ReadAllBytes(d + ".zip") } };
+        }
+
+        static void Pump(Func<bool> done)
+        {
+            for (int i = 0; i < 400 && !done(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+            Assert.True(done());
+        }
+
+        /// <summary>
+        /// Runs start and pumps until done(texts), answering each modal dialog with answer and its
+        /// "show again" box with showAgain, whatever thread shows it; returns the dialogs' texts.
+        /// </summary>
+        static string Dialogs(Action start, Func<string, bool> done, DialogResult answer = DialogResult.Yes, bool showAgain = false)
+        {
+            string seen = "";
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray())
+                {
+                    seen += string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)) + "\n";
+                    foreach (CheckBox box in f.Controls.OfType<CheckBox>()) box.Checked = showAgain;
+                    f.DialogResult = answer;
+                }
+            };
+            timer.Start();
+            try
+            {
+                start();
+                Pump(() => done(seen));
+            }
+            finally { timer.Stop(); }
+            return seen;
+        }
+
+        /// <summary>
+        /// Opens the Settings tab's item-th left item and returns the control of the shown panel
+        /// whose text or tag is name.
+        /// </summary>
+        static Control Open(MainForm form, int item, string name)
+        {
+            form.Controls.OfType<MenuPanel>().Single().SelectTabProgrammatically("settings_tab");
+            MainWindowTests.Click(form.Controls.OfType<LeftPanel>().Single().Controls.OfType<HoverTextButton>().ElementAt(item));
+            Control panel = MainWindowTests.Page(form).Controls.Cast<Control>().Single(p => p.Visible);
+            return panel.Controls.Cast<Control>().Single(c => c.Text == name || name.Equals(c.Tag));
+        }
+
+        /// <summary>
+        /// Runs test on a thread of its own: MainForm names its thread, which a thread allows once.
+        /// </summary>
+        static void Ui(Action test)
+        {
+            ExceptionDispatchInfo error = null;
+            Thread thread = new Thread(() =>
+            {
+                try { test(); }
+                catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (error != null) error.Throw();
+        }
+
+        /// <summary>
+        /// Installs SyriRelUpdater.exe, its helper and the libraries in Store.Path.
+        /// </summary>
+        static void Copy()
+        {
+            foreach (string f in Directory.GetFiles(Bin, "*.dll").Concat(new[] { Bin + "/SyriRelUpdater.exe", Bin + "/SyriRelUpdaterHelper.exe" }))
+                File.Copy(f, Store.Path + Path.GetFileName(f), true);
+        }
+
+        static MainForm Window()
+        {
+            MainForm form = new MainForm();
+            form.Show();
+            return form;
+        }
+
+        [Fact]
+        public void GeneralOptionClickFlipsTheStoredOption()
+        {
+            Ui(() =>
+            {
+                SettingsManager.setBoolOption("auto_update", true);
+                MainForm form = Window();
+                PictureBox box = (PictureBox)Open(form, 0, "auto_update");
+
+                MainWindowTests.Click(box);
+                Assert.False(SettingsManager.getBoolOption("auto_update"));
+                MainWindowTests.Click(box);
+                Assert.True(SettingsManager.getBoolOption("auto_update"));
+                form.Close();
+            });
+        }
+
+        [Fact]
+        public void ManageScheduleKeepsTheScheduleShowsItAgainAndRemovesIt()
+        {
+            Ui(() =>
+            {
+                RegistryUtil.DeleteKey(@"HKLM\SOFTWARE\SyriRel\Tasks");
+                MainForm form = Window();
+                Control button = Open(form, 1, "Manage Schedule");
+                string shown = "";
+                foreach (int frequency in new[] { 2, 0 })
+                {
+                    System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+                    timer.Tick += delegate
+                    {
+                        Form w = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
+                        if (w == null) return;
+                        ComboBox[] boxes = w.Controls.OfType<ComboBox>().ToArray();
+                        shown += boxes[0].Text + " " + boxes[1].Text + ";";
+                        boxes[0].SelectedIndex = frequency;
+                        if (frequency == 2) boxes[1].SelectedIndex = 3;
+                        ((Button)w.AcceptButton).PerformClick();
+                    };
+                    timer.Start();
+                    MainWindowTests.Click(button);
+                    timer.Stop();
+                    if (frequency == 2)
+                        Assert.Equal(new object[] { "WeeklyTrigger", 3, "-scan" }, new[] { "Trigger", "Day", "Parameters" }.Select(v => Registry.GetValue(LM + @"\Tasks\SyriRel scan", v, null)));
+                }
+                Assert.Equal("Never ;Weekly Wednesday;", shown);
+                Assert.Null(RegistryUtil.GetKey(@"HKLM\SOFTWARE\SyriRel\Tasks\SyriRel scan"));
+                form.Close();
+            });
+        }
+
+        [Fact]
+        public void SubmitTicketPostsTheZippedLogsAndLogsAFailureWhenTheServerIsDown()
+        {
+            Ui(() =>
+            {
+                Directory.CreateDirectory(Store.Path + "Logs");
+                File.WriteAllText(Store.Path + @"Logs\ticket.log", "ticket");
+                MainForm form = Window();
+                Control button = Open(form, 2, "Submit Ticket");
+                List<byte[]> posts = new List<byte[]>();
+                using (Serve(null, posts))
+                {
+                    MainWindowTests.Click(button);
+                }
+                string post = Encoding.ASCII.GetString(Assert.Single(posts));
+                Assert.Contains("name=\"file\"; filename=\"report.zip\"", post);
+                Assert.Contains("ticket.log", post);
+
+                string remote = typeof(LogManager).GetField("path", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null) + @"t\remote.log";
+                File.Delete(remote);
+                MainWindowTests.Click(button);
+                Assert.Contains("ConnectFailure", File.ReadAllText(remote));
+                Assert.False(File.Exists(Store.Path + "report.zip"));
+                form.Close();
+            });
+        }
+
+        [Fact]
+        public void CheckForUpdatesSaysLatestWithNoNewerUpdateAndNoUpdatesWhenTheServerIsDown()
+        {
+            Ui(() =>
+            {
+                MainForm form = Window();
+                Control button = Open(form, 3, "Check for Updates");
+                using (Serve(Feed("<update from='0.1' to='0.9.9.9' registered='all' id='t-old' link='x' text='old' />")))
+                {
+                    Assert.Equal("You have the latest version OK\n", Dialogs(() => MainWindowTests.Click(button), s => s != "", DialogResult.OK));
+                }
+                Assert.Contains("No updates available at the moment", Dialogs(() => MainWindowTests.Click(button), s => s != "", DialogResult.OK));
+                form.Close();
+            });
+        }
+
+        [Fact]
+        public void UpdateIsAskedAndYesStartsTheUpdaterThatInstallsThePackage()
+        {
+            Ui(() =>
+            {
+                RegistryUtil.DeleteKey(@"HKLM\SOFTWARE\SyriRel\ShownMessages");
+                SettingsManager.setBoolOption("prompt_update", true);
+                Copy();
+                File.Delete(Store.Path + "t-new.txt");
+                MainForm form = Window();
+                Control button = Open(form, 3, "Check for Updates");
+                using (Serve(Feed("<update from='1.0' to='1.0.0.0' registered='all' id='t-new' link='" + Site + "/p.zip' text='New version' />", "t-new.txt")))
+                {
+                    string seen = Dialogs(() => MainWindowTests.Click(button), s => File.Exists(Store.Path + "t-new.txt"));
+                    Assert.StartsWith("New version Yes No Show this message again", seen);
+                }
+                Assert.Equal("1", Registry.GetValue(LM + @"\ShownMessages", "t-new", null));
+                form.Close();
+            });
+        }
+
+        [Fact]
+        public void StartupInfoIsShownOnceUnlessShowAgainIsTicked()
+        {
+            Ui(() =>
+            {
+                RegistryUtil.DeleteKey(@"HKLM\SOFTWARE\SyriRel\ShownMessages");
+                MainForm form = Window();
+                string once = "<info from='0.1' to='9.0' registered='all' id='t-info' link='' text='Once' />";
+                using (Serve(Feed(once + once.Replace("id='t-info' ", "").Replace("Once", "Always"))))
+                {
+                    Func<string, bool> always = s => s.Contains("Always");
+                    Assert.Contains("Once", Dialogs(() => VersionChecker.check(true), always, DialogResult.No, true));
+                    Assert.Contains("Once", Dialogs(() => VersionChecker.check(true), always, DialogResult.No));
+                    Assert.DoesNotContain("Once", Dialogs(() => VersionChecker.check(true), always, DialogResult.No));
+                }
+                form.Close();
+            });
+        }
+
+        [Fact]
+        public void UpdaterInstallsThePackageAndItsHelperThenReplacesTheUpdater()
+        {
+            Copy();
+            using (Serve(Feed("", "t-readme.txt", "SyriRelUpdater.exe")))
+            {
+                Assert.True(Process.Start(Store.Path + "/SyriRelUpdater.exe", Site + "/p.zip").WaitForExit(20000));
+            }
+            Assert.Equal("t-readme.txt", File.ReadAllText(Store.Path + "t-readme.txt"));
+            Pump(() => File.ReadAllText(Store.Path + "SyriRelUpdater.exe") == "SyriRelUpdater.exe");
+            Assert.False(File.Exists(Store.Path + @"updater\SyriRelUpdater.exe"));
+        }
+    }
+}
