@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using IWshRuntimeLibrary;
 using Microsoft.Win32;
@@ -26,17 +28,25 @@ namespace SyriRel.Tests
         static readonly int[] Found = { 2, 0, 0, 0, 0, 0, 0, 1, 0, 1, 1, 1, 1, 2, 1 };
         static readonly string Dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()),
             Ok = typeof(EngineTests).Assembly.Location;
+        // The installer's update and report server: one on a free local port, served by the tests that need it.
+        internal static readonly string Site;
 
         static EngineTests()
         {
             Directory.CreateDirectory(Dir);
             Registry.SetValue(LM + @"SOFTWARE\SyriRel", "Path", Dir);
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            Site = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Registry.SetValue(LM + @"SOFTWARE\SyriRel", "update_url", Site + "/update.xml");
+            Registry.SetValue(LM + @"SOFTWARE\SyriRel", "report_url", Site + "/report");
             LogManager.Init("t");
         }
 
         /// <summary>
-        /// Every test class starts here, as Program starts from the installed Path: Backuper,
-        /// BackupsFiller and LogManager read that Path once, when first used.
+        /// Every test class starts here, as Program starts from what the installer wrote: Backuper,
+        /// BackupsFiller and LogManager read the Path once, and VersionChecker the update_url.
         /// </summary>
         internal static void Setup()
         {

@@ -208,12 +208,8 @@ namespace SyriRel.Tests
         [Fact]
         public void AnUncleanLastRunOffersAFaultReportThatYesSends()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string site = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-            free.Stop();
             HttpListener server = new HttpListener();
-            server.Prefixes.Add(site);
+            server.Prefixes.Add(EngineTests.Site + "/");
             server.Start();
             var report = server.GetContextAsync().ContinueWith(t =>
             {
@@ -221,7 +217,6 @@ namespace SyriRel.Tests
                 t.Result.Response.Close();
                 return body;
             });
-            Registry.SetValue(LM, "report_url", site + "report");
             Registry.SetValue(LM, "started_before", 1);
             Registry.SetValue(LM, "finished_ok", 0);
             try

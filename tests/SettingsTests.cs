@@ -25,18 +25,12 @@ namespace SyriRel.Tests
     public class SettingsTests
     {
         const string LM = @"HKEY_LOCAL_MACHINE\SOFTWARE\SyriRel";
-        static readonly string Site, Bin = Path.GetDirectoryName(typeof(SettingsTests).Assembly.Location);
+        static readonly string Site = EngineTests.Site, Bin = Path.GetDirectoryName(typeof(SettingsTests).Assembly.Location);
 
         static SettingsTests()
         {
             // Path (Store.Path) is EngineTests' folder; the logs go there too.
-            RuntimeHelpers.RunClassConstructor(typeof(EngineTests).TypeHandle);
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            Site = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            Registry.SetValue(LM, "update_url", Site + "/update.xml");
-            Registry.SetValue(LM, "report_url", Site + "/report");
+            EngineTests.Setup();
             RegistryUtil.CreateKey(@"HKLM\SOFTWARE\SyriRel\Dashboard");
             VersionChecker.RootVersion = typeof(MainForm).Assembly.GetName().Version;
             // Mono writes the registry files a few seconds late: the updater processes read Path.
@@ -232,6 +226,8 @@ namespace SyriRel.Tests
                 Assert.Contains("name=\"file\"; filename=\"report.zip\"", post);
                 Assert.Contains("ticket.log", post);
 
+                // Logs go to the run's folder that the last start named.
+                LogManager.Init("t");
                 string remote = typeof(LogManager).GetField("path", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null) + @"t\remote.log";
                 File.Delete(remote);
                 MainWindowTests.Click(button);
