@@ -59,31 +59,36 @@ namespace SyriRel.Tests
         }
 
         /// <summary>
-        /// Opens a main window and runs body on it. MainForm names its thread, which a thread
-        /// allows once: each window runs on an STA thread of its own.
+        /// Runs test on an STA thread of its own: MainForm names its thread, which a thread allows
+        /// once, so each window needs a thread of its own.
         /// </summary>
-        internal static void Window(Action<MainForm> body)
+        internal static void OnOwnThread(Action test)
         {
             ExceptionDispatchInfo error = null;
             Thread t = new Thread(() =>
             {
-                try
-                {
-                    using (MainForm f = new MainForm())
-                    {
-                        f.Show();
-                        body(f);
-                    }
-                }
-                catch (Exception e)
-                {
-                    error = ExceptionDispatchInfo.Capture(e);
-                }
+                try { test(); }
+                catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
             });
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
             t.Join();
             if (error != null) error.Throw();
+        }
+
+        /// <summary>
+        /// Opens a main window on a thread of its own and runs body on it.
+        /// </summary>
+        internal static void Window(Action<MainForm> body)
+        {
+            OnOwnThread(() =>
+            {
+                using (MainForm f = new MainForm())
+                {
+                    f.Show();
+                    body(f);
+                }
+            });
         }
 
         [Fact]

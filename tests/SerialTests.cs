@@ -31,20 +31,6 @@ namespace SyriRel.Tests
         }
 
         /// <summary>
-        /// Runs action on a thread of its own, as each main window needs: MainForm names its thread,
-        /// which can be done only once.
-        /// </summary>
-        static void Sta(Action action)
-        {
-            Exception error = null;
-            Thread thread = new Thread(() => { try { action(); } catch (Exception e) { error = e; } });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
-            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
-        }
-
-        /// <summary>
         /// Runs SyriRel.exe's Main; each tick answers an open question with answer, or runs drive
         /// once on the main window and closes it. Returns the questions' texts.
         /// </summary>
@@ -56,7 +42,7 @@ namespace SyriRel.Tests
             // The last run's single-instance mutex goes with its collection.
             GC.Collect();
             GC.WaitForPendingFinalizers();
-            Sta(() =>
+            MainWindowTests.OnOwnThread(() =>
             {
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
                 timer.Tick += delegate
@@ -171,7 +157,7 @@ namespace SyriRel.Tests
         {
             Store.SetOption("registered_copy", false);
             Registry.SetValue(LM, "RegistrationURL", Url);
-            Sta(() =>
+            MainWindowTests.OnOwnThread(() =>
             {
                 MainForm form = new MainForm();
                 form.Show();

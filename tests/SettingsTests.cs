@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -123,23 +122,6 @@ namespace SyriRel.Tests
         }
 
         /// <summary>
-        /// Runs test on a thread of its own: MainForm names its thread, which a thread allows once.
-        /// </summary>
-        static void Ui(Action test)
-        {
-            ExceptionDispatchInfo error = null;
-            Thread thread = new Thread(() =>
-            {
-                try { test(); }
-                catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
-            if (error != null) error.Throw();
-        }
-
-        /// <summary>
         /// Installs SyriRelUpdater.exe, its helper and the libraries in Store.Path.
         /// </summary>
         static void Copy()
@@ -158,7 +140,7 @@ namespace SyriRel.Tests
         [Fact]
         public void GeneralOptionClickFlipsTheStoredOption()
         {
-            Ui(() =>
+            MainWindowTests.OnOwnThread(() =>
             {
                 SettingsManager.setBoolOption("auto_update", true);
                 MainForm form = Window();
@@ -175,7 +157,7 @@ namespace SyriRel.Tests
         [Fact]
         public void ManageScheduleKeepsTheScheduleShowsItAgainAndRemovesIt()
         {
-            Ui(() =>
+            MainWindowTests.OnOwnThread(() =>
             {
                 RegistryUtil.DeleteKey(@"HKLM\SOFTWARE\SyriRel\Tasks");
                 MainForm form = Window();
@@ -209,7 +191,7 @@ namespace SyriRel.Tests
         [Fact]
         public void SubmitTicketPostsTheZippedLogsAndLogsAFailureWhenTheServerIsDown()
         {
-            Ui(() =>
+            MainWindowTests.OnOwnThread(() =>
             {
                 Directory.CreateDirectory(Store.Path + "Logs");
                 File.WriteAllText(Store.Path + @"Logs\ticket.log", "ticket");
@@ -238,7 +220,7 @@ namespace SyriRel.Tests
         [Fact]
         public void CheckForUpdatesSaysLatestWithNoNewerUpdateAndNoUpdatesWhenTheServerIsDown()
         {
-            Ui(() =>
+            MainWindowTests.OnOwnThread(() =>
             {
                 MainForm form = Window();
                 Control button = Open(form, 3, "Check for Updates");
@@ -254,7 +236,7 @@ namespace SyriRel.Tests
         [Fact]
         public void UpdateIsAskedAndYesStartsTheUpdaterThatInstallsThePackage()
         {
-            Ui(() =>
+            MainWindowTests.OnOwnThread(() =>
             {
                 RegistryUtil.DeleteKey(@"HKLM\SOFTWARE\SyriRel\ShownMessages");
                 SettingsManager.setBoolOption("prompt_update", true);
@@ -275,7 +257,7 @@ namespace SyriRel.Tests
         [Fact]
         public void StartupInfoIsShownOnceUnlessShowAgainIsTicked()
         {
-            Ui(() =>
+            MainWindowTests.OnOwnThread(() =>
             {
                 RegistryUtil.DeleteKey(@"HKLM\SOFTWARE\SyriRel\ShownMessages");
                 MainForm form = Window();
