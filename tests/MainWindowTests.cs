@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using SyriRel.Controls;
+using SyriRel.Controls.Dialogs;
 using SyriRel.Controls.Pages;
 using SyriRel.RegistryUtility;
 using Xunit;
@@ -35,27 +37,93 @@ namespace SyriRel.Tests
         }
 
         /// <summary>
-        /// Runs action and answers each modal dialog it opens (YNDialog and its kin, MessageBox)
-        /// with answer; returns the texts those dialogs showed.
+        /// Answers modal dialogs (YNDialog and its kin, MessageBox; not SendingForm, which closes
+        /// itself) on each dialog's own thread, whose message loop wakes only for what is posted to it.
         /// </summary>
-        internal static string Answer(DialogResult answer, Action action)
+        internal class Answerer
         {
-            string seen = "";
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-            timer.Interval = 50;
-            timer.Tick += delegate
+            readonly DialogResult answer;
+            readonly Action<Form> fill;
+            readonly Dictionary<Form, DateTime> answered = new Dictionary<Form, DateTime>();
+            string seen = "", stuck;
+
+            internal Answerer(DialogResult answer, Action<Form> fill = null)
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray())
+                this.answer = answer;
+                this.fill = fill;
+            }
+
+            // The texts of the dialogs answered so far.
+            internal string Seen { get { lock (answered) return seen; } }
+
+            // Whether every dialog answered so far has closed.
+            internal bool Closed { get { lock (answered) return !answered.Keys.Any(f => f.Visible && !f.IsDisposed); } }
+
+            /// <summary>
+            /// Answers each dialog open now once: fill sets its boxes, then answer closes it. One still
+            /// open 10 s later is disposed, and Done fails.
+            /// </summary>
+            internal void Tick()
+            {
+                lock (answered)
+                    foreach (Form f in answered.Keys.Where(f => !f.Visible).ToArray()) answered.Remove(f);
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && !(f is SendingForm)).ToArray())
                 {
-                    // Mono's MessageBox draws its text itself, from the field msgbox_text.
-                    FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                    seen += f.Text + ": " + (text != null ? text.GetValue(f) : "") + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)) + "\n";
-                    f.DialogResult = answer;
+                    DateTime since;
+                    bool late;
+                    lock (answered)
+                    {
+                        late = answered.TryGetValue(f, out since);
+                        if (late && DateTime.Now - since < TimeSpan.FromSeconds(10)) continue;
+                        if (late) stuck = "A dialog did not close: " + f.Text;
+                        answered[f] = DateTime.Now;
+                    }
+                    f.BeginInvoke(late ? (Action)f.Dispose : delegate
+                    {
+                        fill?.Invoke(f);
+                        // Mono's MessageBox draws its text itself, from the field msgbox_text.
+                        FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                        lock (answered) seen += f.Text + ": " + text?.GetValue(f) + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)) + "\n";
+                        f.DialogResult = answer;
+                    });
                 }
-            };
+            }
+
+            internal string Done()
+            {
+                Assert.True(stuck == null, stuck);
+                return Seen;
+            }
+        }
+
+        /// <summary>
+        /// Runs action, then pumps until done(texts) and the dialogs closed if done is given, answering each modal dialog
+        /// it opens as Answerer does; returns the texts those dialogs showed.
+        /// </summary>
+        internal static string Answer(DialogResult answer, Action action, Func<string, bool> done = null, Action<Form> fill = null)
+        {
+            Answerer answerer = new Answerer(answer, fill);
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += delegate { answerer.Tick(); };
             timer.Start();
-            try { action(); } finally { timer.Stop(); }
-            return seen;
+            try
+            {
+                action();
+                if (done != null) Pump(() => done(answerer.Seen) && answerer.Closed);
+            }
+            finally { timer.Stop(); }
+            return answerer.Done();
+        }
+
+        // Handles the window's messages until done, for at most 20 s.
+        internal static void Pump(Func<bool> done)
+        {
+            for (int i = 0; i < 400 && !done(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+            Assert.True(done());
         }
 
         /// <summary>
@@ -71,8 +139,10 @@ namespace SyriRel.Tests
                 catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
             });
             t.SetApartmentState(ApartmentState.STA);
+            // A test that hangs fails, and its thread doesn't keep the run from ending.
+            t.IsBackground = true;
             t.Start();
-            t.Join();
+            Assert.True(t.Join(TimeSpan.FromMinutes(2)), "The test did not end");
             if (error != null) error.Throw();
         }
 

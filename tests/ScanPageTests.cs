@@ -213,18 +213,7 @@ namespace SyriRel.Tests
 
                 Assert.Contains("Keyword can not be empty", Answer(DialogResult.OK, () => Click(buttons[0])));
                 Assert.Equal(0, Rows(keywords).Count);
-                var t = new System.Windows.Forms.Timer { Interval = 50 };
-                t.Tick += delegate
-                {
-                    foreach (Form m in Application.OpenForms.Cast<Form>().Where(m => m.Modal && m.Visible).ToArray())
-                    {
-                        m.Controls.OfType<TextBox>().Single().Text = "srkeyword";
-                        m.DialogResult = DialogResult.OK;
-                    }
-                };
-                t.Start();
-                Click(buttons[0]);
-                t.Stop();
+                Answer(DialogResult.OK, () => Click(buttons[0]), fill: m => m.Controls.OfType<TextBox>().Single().Text = "srkeyword");
                 Assert.Equal("srkeyword", Rows(keywords)[0][0]);
                 ((GridControl)keywords).GetDataGrid().Rows[0].Selected = true;
                 Click(buttons[1]);

@@ -8,7 +8,6 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using SyriRel.Controls.Dialogs;
 using SyriRel.Controls.Pages;
 using SyriRel.DataStore;
 using Xunit;
@@ -31,12 +30,12 @@ namespace SyriRel.Tests
         }
 
         /// <summary>
-        /// Runs SyriRel.exe's Main; each tick answers an open question with answer, or runs drive
-        /// once on the main window and closes it. Returns the questions' texts.
+        /// Runs SyriRel.exe's Main; each tick runs drive once on the main window and closes it, and
+        /// answers the open questions with answer. Returns the questions' texts.
         /// </summary>
         static string Start(DialogResult answer, Action<MainForm> drive = null)
         {
-            string seen = "";
+            MainWindowTests.Answerer answerer = new MainWindowTests.Answerer(answer);
             bool driven = false;
             Exception error = null;
             // The last run's single-instance mutex goes with its collection.
@@ -47,32 +46,26 @@ namespace SyriRel.Tests
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
                 timer.Tick += delegate
                 {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToArray())
+                    MainForm main = Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.Visible);
+                    if (main != null && !driven)
                     {
-                        if (f is MainForm && !driven)
+                        driven = true;
+                        // Outside the tick, which doesn't come again while it runs.
+                        main.BeginInvoke((Action)delegate
                         {
-                            driven = true;
-                            // Outside the tick, which doesn't come again while it runs.
-                            f.BeginInvoke((Action)delegate
-                            {
-                                try { drive?.Invoke((MainForm)f); }
-                                catch (Exception e) { error = e; }
-                                f.Close();
-                            });
-                        }
-                        else if (f.Modal && !(f is SendingForm))
-                        {
-                            FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                            seen += f.Text + ": " + text?.GetValue(f) + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)) + "\n";
-                            f.DialogResult = answer;
-                        }
+                            try { drive?.Invoke(main); }
+                            catch (Exception e) { error = e; }
+                            main.Close();
+                        });
                     }
+                    answerer.Tick();
                 };
                 timer.Start();
                 typeof(MainForm).Assembly.GetType("SyriRel.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { new string[0] });
                 timer.Stop();
             });
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+            string seen = answerer.Done();
             Assert.True(driven, seen);
             return seen;
         }

@@ -54,6 +54,7 @@ namespace SyriRel.Tests
                         if (posts != null) posts.Add(body.ToArray());
                         byte[] answer = files != null ? files[c.Request.Url.AbsolutePath] : new byte[0];
                         c.Response.KeepAlive = false;
+                        c.Response.ContentLength64 = answer.Length;
                         c.Response.OutputStream.Write(answer, 0, answer.Length);
                         c.Response.Close();
                     }
@@ -72,41 +73,16 @@ namespace SyriRel.Tests
             return new Dictionary<string, byte[]> { { "/update.xml", Encoding.UTF8.GetBytes("<feed>" + elements + "</feed>") }, { "/p.zip", File.ReadAllBytes(d + ".zip") } };
         }
 
-        static void Pump(Func<bool> done)
-        {
-            for (int i = 0; i < 400 && !done(); i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(50);
-            }
-            Assert.True(done());
-        }
-
         /// <summary>
         /// Runs start and pumps until done(texts), answering each modal dialog with answer and its
         /// "show again" box with showAgain, whatever thread shows it; returns the dialogs' texts.
         /// </summary>
         static string Dialogs(Action start, Func<string, bool> done, DialogResult answer = DialogResult.Yes, bool showAgain = false)
         {
-            string seen = "";
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
-            timer.Tick += delegate
+            return MainWindowTests.Answer(answer, start, done, f =>
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray())
-                {
-                    seen += string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)) + "\n";
-                    foreach (CheckBox box in f.Controls.OfType<CheckBox>()) box.Checked = showAgain;
-                    f.DialogResult = answer;
-                }
-            };
-            timer.Start();
-            try
-            {
-                start();
-                Pump(() => done(seen));
-            }
-            finally { timer.Stop(); }
-            return seen;
+                foreach (CheckBox box in f.Controls.OfType<CheckBox>()) box.Checked = showAgain;
+            });
         }
 
         /// <summary>
@@ -189,14 +165,23 @@ namespace SyriRel.Tests
         }
 
         [Fact]
-        public void SubmitTicketPostsTheZippedLogsAndLogsAFailureWhenTheServerIsDown()
+        public void SubmitTicketLogsAFailureWhenTheServerIsDownAndPostsTheZippedLogsThatALaterStartKeeps()
         {
             MainWindowTests.OnOwnThread(() =>
             {
-                Directory.CreateDirectory(Store.Path + "Logs");
-                File.WriteAllText(Store.Path + @"Logs\ticket.log", "ticket");
+                // Logs go to the run's folder that the last start named.
+                LogManager.Init("t");
+                string remote = typeof(LogManager).GetField("path", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null) + @"t\remote.log";
+                File.Delete(remote);
                 MainForm form = Window();
                 Control button = Open(form, 2, "Submit Ticket");
+                MainWindowTests.Click(button);
+                Assert.Contains("ConnectFailure", File.ReadAllText(remote));
+                Assert.False(File.Exists(Store.Path + "report.zip"));
+
+                // A later start the same day keeps that run's folder.
+                LogManager.Init("t");
+                Assert.Contains("ConnectFailure", File.ReadAllText(remote));
                 List<byte[]> posts = new List<byte[]>();
                 using (Serve(null, posts))
                 {
@@ -204,29 +189,27 @@ namespace SyriRel.Tests
                 }
                 string post = Encoding.ASCII.GetString(Assert.Single(posts));
                 Assert.Contains("name=\"file\"; filename=\"report.zip\"", post);
-                Assert.Contains("ticket.log", post);
-
-                // Logs go to the run's folder that the last start named.
-                LogManager.Init("t");
-                string remote = typeof(LogManager).GetField("path", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null) + @"t\remote.log";
-                File.Delete(remote);
-                MainWindowTests.Click(button);
-                Assert.Contains("ConnectFailure", File.ReadAllText(remote));
-                Assert.False(File.Exists(Store.Path + "report.zip"));
+                Assert.Contains("remote.log", post);
                 form.Close();
             });
         }
 
         [Fact]
-        public void CheckForUpdatesSaysLatestWithNoNewerUpdateAndNoUpdatesWhenTheServerIsDown()
+        public void CheckForUpdatesSaysLatestAtEachCheckWithNoNewerUpdateAndNoUpdatesWhenTheServerIsDown()
         {
             MainWindowTests.OnOwnThread(() =>
             {
                 MainForm form = Window();
                 Control button = Open(form, 3, "Check for Updates");
-                using (Serve(Feed("<update from='0.1' to='0.9.9.9' registered='all' id='t-old' link='x' text='old' />")))
+                List<byte[]> requests = new List<byte[]>();
+                using (Serve(Feed("<update from='0.1' to='0.9.9.9' registered='all' id='t-old' link='x' text='old' />"), requests))
                 {
-                    Assert.Equal("You have the latest version OK\n", Dialogs(() => MainWindowTests.Click(button), s => s != "", DialogResult.OK));
+                    // Each check reads the feed afresh, past the two connections a host gets.
+                    for (int i = 1; i <= 3; i++)
+                    {
+                        Assert.Equal("SyriRel Update: You have the latest version OK\n", Dialogs(() => MainWindowTests.Click(button), s => s != "", DialogResult.OK));
+                        Assert.Equal(i, requests.Count);
+                    }
                 }
                 Assert.Contains("No updates available at the moment", Dialogs(() => MainWindowTests.Click(button), s => s != "", DialogResult.OK));
                 form.Close();
@@ -247,7 +230,7 @@ namespace SyriRel.Tests
                 using (Serve(Feed("<update from='1.0' to='1.0.0.0' registered='all' id='t-new' link='" + Site + "/p.zip' text='New version' />", "t-new.txt")))
                 {
                     string seen = Dialogs(() => MainWindowTests.Click(button), s => File.Exists(Store.Path + "t-new.txt"));
-                    Assert.StartsWith("New version Yes No Show this message again", seen);
+                    Assert.StartsWith("SyriRel Update: New version Yes No Show this message again", seen);
                 }
                 Assert.Equal("1", Registry.GetValue(LM + @"\ShownMessages", "t-new", null));
                 form.Close();
@@ -282,7 +265,12 @@ namespace SyriRel.Tests
                 Assert.True(Process.Start(Store.Path + "/SyriRelUpdater.exe", Site + "/p.zip").WaitForExit(20000));
             }
             Assert.Equal("t-readme.txt", File.ReadAllText(Store.Path + "t-readme.txt"));
-            Pump(() => File.ReadAllText(Store.Path + "SyriRelUpdater.exe") == "SyriRelUpdater.exe");
+            // The helper deletes the old file before it moves the new one in: missing means not yet.
+            MainWindowTests.Pump(() =>
+            {
+                try { return File.ReadAllText(Store.Path + "SyriRelUpdater.exe") == "SyriRelUpdater.exe"; }
+                catch (FileNotFoundException) { return false; }
+            });
             Assert.False(File.Exists(Store.Path + @"updater\SyriRelUpdater.exe"));
         }
     }

@@ -79,7 +79,8 @@ namespace SyriRel.Controls
                 XmlDocument XmlDoc
                     = new XmlDocument();
             
-                XmlDoc.Load(GetXMLContent(url));
+                using (XmlReader content = GetXMLContent(url))
+                    XmlDoc.Load(content);
 
                 XmlNodeList nlist
                     = XmlDoc.GetElementsByTagName("update");

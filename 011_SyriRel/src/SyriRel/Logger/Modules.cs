@@ -234,9 +234,9 @@ namespace SyriRel.Logger
             {
                 foreach (string dir in Directory.GetDirectories(path))
                 {
-                    // dir comes back as the full path, so it is compared with path plus basePath.
+                    // dir comes back as the full path, so its folder name is compared with basePath.
                     // The current run's folder is kept if it already exists.
-                    if (dir != (path + basePath))
+                    if (Path.GetFileName(dir) != basePath)
                     {
                         // Example: with dir "...\\Logs\\run1", the target becomes "..\\run1.zip".
                         // The folder is deleted only after ZipFiles returns; if that call throws,
