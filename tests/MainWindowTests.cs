@@ -78,14 +78,19 @@ namespace SyriRel.Tests
                         if (late) stuck = "A dialog did not close: " + f.Text;
                         answered[f] = DateTime.Now;
                     }
-                    f.BeginInvoke(late ? (Action)f.Dispose : delegate
+                    try
                     {
-                        fill?.Invoke(f);
-                        // Mono's MessageBox draws its text itself, from the field msgbox_text.
-                        FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                        lock (answered) seen += f.Text + ": " + text?.GetValue(f) + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)) + "\n";
-                        f.DialogResult = answer;
-                    });
+                        f.BeginInvoke(late ? (Action)f.Dispose : delegate
+                        {
+                            fill?.Invoke(f);
+                            // Mono's MessageBox draws its text itself, from the field msgbox_text.
+                            FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                            lock (answered) seen += f.Text + ": " + text?.GetValue(f) + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)) + "\n";
+                            f.DialogResult = answer;
+                        });
+                    }
+                    // A dialog that closed meanwhile has no window left to post to.
+                    catch (InvalidOperationException) { }
                 }
             }
 
