@@ -67,7 +67,11 @@ namespace SyriRel.Tests
             {
                 lock (answered)
                     foreach (Form f in answered.Keys.Where(f => !f.Visible).ToArray()) answered.Remove(f);
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && !(f is SendingForm)).ToArray())
+                Form[] open;
+                // The list changes when a form opens or closes on another thread: the next tick reads it again.
+                try { open = Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && !(f is SendingForm)).ToArray(); }
+                catch (InvalidOperationException) { return; }
+                foreach (Form f in open)
                 {
                     DateTime since;
                     bool late;
@@ -102,30 +106,27 @@ namespace SyriRel.Tests
         }
 
         /// <summary>
-        /// Runs action, then pumps until done(texts) and the dialogs closed if done is given, answering each modal dialog
-        /// it opens as Answerer does; returns the texts those dialogs showed.
+        /// Runs action, then waits until done(texts) and the dialogs closed if done is given (handling
+        /// this thread's messages meanwhile if events), answering each modal dialog it opens as
+        /// Answerer does, from a timer thread; returns the texts those dialogs showed.
         /// </summary>
-        internal static string Answer(DialogResult answer, Action action, Func<string, bool> done = null, Action<Form> fill = null)
+        internal static string Answer(DialogResult answer, Action action, Func<string, bool> done = null, Action<Form> fill = null, bool events = true)
         {
             Answerer answerer = new Answerer(answer, fill);
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
-            timer.Tick += delegate { answerer.Tick(); };
-            timer.Start();
-            try
+            using (new System.Threading.Timer(delegate { answerer.Tick(); }, null, 50, 50))
             {
                 action();
-                if (done != null) Pump(() => done(answerer.Seen) && answerer.Closed);
+                if (done != null) Pump(() => done(answerer.Seen) && answerer.Closed, events);
             }
-            finally { timer.Stop(); }
             return answerer.Done();
         }
 
-        // Handles the window's messages until done, for at most 20 s.
-        internal static void Pump(Func<bool> done)
+        // Waits until done, for at most 20 s, handling the window's messages meanwhile if events.
+        internal static void Pump(Func<bool> done, bool events = true)
         {
             for (int i = 0; i < 400 && !done(); i++)
             {
-                Application.DoEvents();
+                if (events) Application.DoEvents();
                 Thread.Sleep(50);
             }
             Assert.True(done());

@@ -86,6 +86,16 @@ namespace SyriRel.Tests
         }
 
         /// <summary>
+        /// Clicks Check for Updates and answers the message VersionChecker shows on a thread of its
+        /// own. The window's thread handles no messages meanwhile: two threads drawing at once can
+        /// deadlock Mono's drawing library.
+        /// </summary>
+        static string Check(Control button)
+        {
+            return MainWindowTests.Answer(DialogResult.OK, () => MainWindowTests.Click(button), s => s != "", events: false);
+        }
+
+        /// <summary>
         /// Opens the Settings tab's item-th left item and returns the control of the shown panel
         /// whose text or tag is name.
         /// </summary>
@@ -207,11 +217,11 @@ namespace SyriRel.Tests
                     // Each check reads the feed afresh, past the two connections a host gets.
                     for (int i = 1; i <= 3; i++)
                     {
-                        Assert.Equal("SyriRel Update: You have the latest version OK\n", Dialogs(() => MainWindowTests.Click(button), s => s != "", DialogResult.OK));
+                        Assert.Equal("SyriRel Update: You have the latest version OK\n", Check(button));
                         Assert.Equal(i, requests.Count);
                     }
                 }
-                Assert.Contains("No updates available at the moment", Dialogs(() => MainWindowTests.Click(button), s => s != "", DialogResult.OK));
+                Assert.Contains("No updates available at the moment", Check(button));
                 form.Close();
             });
         }
