@@ -136,6 +136,10 @@ namespace SyriRel.Tests
                 Assert.Equal(0, S.Analyzers[0].ActiveErrorCount);
                 press(10, 5);
                 Assert.False(v.IsExpanded(0));
+                // The list fits: the wheel leaves it in place, and the sign is still under the point.
+                On(v, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, -1200));
+                press(10, 5);
+                Assert.True(v.IsExpanded(0));
 
                 PictureBox fix = p.Controls.OfType<PictureBox>().Single();
                 Assert.Contains("Would you like to upgrade now?", Answer(DialogResult.No, () => Click(fix)));

@@ -337,8 +337,10 @@ namespace FastListViewLib
             }
             else
             {
-                // Value is reset before hiding so content that now fits is not drawn shifted up.
+                // Value and Maximum are reset before hiding so content that now fits is not drawn
+                // shifted up, nor moved by the mouse wheel.
                 scrollBar.Value = 0;
+                scrollBar.Maximum = 0;
                 scrollBar.Hide();
             }
             
