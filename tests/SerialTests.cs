@@ -123,6 +123,18 @@ namespace SyriRel.Tests
         }
 
         [Fact]
+        public void StartsWithoutTheProgramKey()
+        {
+            string reg = Temp(), values = reg + "/LocalMachine/software/syrirel/values.xml";
+            using (Process p = Run(reg, "SyriRel.exe"))
+            {
+                // The start's settings are written only once the start-menu chore has passed.
+                try { MainWindowTests.Pump(() => File.Exists(values) && File.ReadAllText(values).Contains("started_before"), false); }
+                finally { p.Kill(); }
+            }
+        }
+
+        [Fact]
         public void StoredKeyIsRefusedSilentlyAtStartAndAnEnteredSerialWithAMessage()
         {
             Registry.SetValue(LM, "finished_ok", 1);

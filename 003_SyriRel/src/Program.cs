@@ -61,6 +61,11 @@ namespace SyriRel
         private static void fixTheStartMenu()
         {
             RegistryKey key = RegistryUtil.GetWritableKey(@"HKLM\SOFTWARE\SyriRel");
+            // Without the program key there are no shortcuts to tidy; the start goes on.
+            if (key == null)
+            {
+                return;
+            }
             string path = (string) key.GetValue("UpgradeShortcut");
             string directoryName = Path.GetDirectoryName(Application.ExecutablePath);
             // This runs before the File.Exists checks. A missing UpgradeShortcut value gives null
