@@ -283,5 +283,42 @@ namespace SyriRel.Tests
             });
             Assert.False(File.Exists(Store.Path + @"updater\SyriRelUpdater.exe"));
         }
+
+        [Fact]
+        public void FailedDownloadStopsNothingAndAFailedInstallStartsTheStoppedProgramsAgain()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), started = dir + "/started",
+                installed = Store.Path.TrimEnd('\\') + "/RSStarter.exe";
+            Directory.CreateDirectory(dir);
+            File.Copy("/bin/sleep", dir + "/RSStarter");
+            // The installed RSStarter.exe tells when it is started.
+            File.WriteAllText(installed, "#!/bin/sh\ntouch " + started + "\n");
+            Process.Start("chmod", "+x " + installed).WaitForExit();
+            Process running = Process.Start(new ProcessStartInfo(dir + "/RSStarter", "60") { UseShellExecute = false });
+            try
+            {
+                MainWindowTests.OnOwnThread(() =>
+                {
+                    // Mono posts every window's completions to the thread of the process's first window, which has
+                    // ended: the download's completion runs on a pool thread instead.
+                    WindowsFormsSynchronizationContext.AutoInstall = false;
+                    SynchronizationContext.SetSynchronizationContext(null);
+                    // A package that isn't there, then one that is no zip and fails after the programs were stopped.
+                    File.WriteAllText(dir + "/p.zip", "no zip");
+                    Action<string> update = name => MainWindowTests.Answer(DialogResult.OK, () => new SyriRelUpdater.UpdateForm(new[] { new Uri(dir + name).AbsoluteUri }).Show(), s => s.Contains("Autoupdate error"));
+                    update("/none.zip");
+                    Assert.False(running.HasExited);
+                    update("/p.zip");
+                    Assert.True(running.HasExited);
+                    MainWindowTests.Pump(() => File.Exists(started));
+                });
+            }
+            finally
+            {
+                WindowsFormsSynchronizationContext.AutoInstall = true;
+                if (!running.HasExited) running.Kill();
+                File.Delete(installed);
+            }
+        }
     }
 }

@@ -48,6 +48,9 @@ namespace SyriRelUpdater
 		{
 			try
 			{
+				// A failed or cancelled download is reported below before anything is stopped.
+				if (e.Error != null) { throw e.Error; }
+
 				string[] apps = new string[] { "SyriRel", "RSAgent", "RSStarter", "RSListener" };
 
 				if (active == 0)
@@ -118,7 +121,15 @@ namespace SyriRelUpdater
 				}
 			}
 			catch (Exception ex)
-			{ MessageBox.Show("Autoupdate error #00121: file unreachable." + Environment.NewLine + "Please contact support." + ex.Message); }
+			{
+				MessageBox.Show("Autoupdate error #00121: file unreachable." + Environment.NewLine + "Please contact support." + ex.Message);
+				// The programs the update stopped are started again, as after a whole update.
+				if (list != null)
+				{
+					foreach (string str in list)
+					{ Helper.StartProcess(Store.Path + @"\" + str + ".exe", str != "SyriRel" ? "" : "-updated"); }
+				}
+			}
 		}
 	}
 }
