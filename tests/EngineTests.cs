@@ -73,8 +73,9 @@ namespace SyriRel.Tests
             Registry.SetValue(Mru, "b", Ok);
             Registry.SetValue(CR + @".sro\OpenWithList\srgone.exe", "", "");
             Registry.SetValue(LM + @"SYSTEM\ControlSet001\Services\srtestdrv", "ImagePath", @"\SystemRoot\system32\drivers\srtestdrv.sys");
-            Registry.SetValue(Fw, "v2.10|App=" + Gone + "|", "");
-            Registry.SetValue(Fw, "v2.10|App=" + Ok + "|", "");
+            Registry.SetValue(Fw, "{srgone}", "v2.10|Action=Allow|App=" + Gone + "|");
+            Registry.SetValue(Fw, "{srok}", "v2.10|Action=Allow|App=" + Ok + "|");
+            Registry.SetValue(Fw, "{srpkg}", "v2.10|Action=Allow|AppPkgId=S-1-15-2-1|");
         }
 
         static Scanner Scan(int off = -1)
@@ -109,6 +110,7 @@ namespace SyriRel.Tests
             Scanner s = Scan();
             Assert.Equal(Found, Counts(s));
             Assert.Equal(10, s.TotalErrors);
+            Assert.Equal("", s.ErrorsFound);
 
             Assert.Equal(Found.Take(14).Concat(new[] { 0 }), Counts(Scan(14)));
         }
@@ -130,6 +132,17 @@ namespace SyriRel.Tests
             Assert.NotNull(RegistryUtil.GetKey(@"HKU\srtest\empty"));
             Assert.True(left.IsIgnored());
             Assert.Single(Directory.GetFiles(Store.Path + "Backups", "*.rdbz"));
+        }
+
+        [Fact]
+        public void FixChangesNoKeyItCouldNotBackUp()
+        {
+            Plant();
+            Scanner s = Scan();
+            Backuper.newBackup();
+            Directory.Delete(Store.Path + "Backups", true);
+            s.Analyzers[0].fix();
+            Assert.Equal(Gone, Registry.GetValue(Com, "", null));
         }
 
         [Fact]
@@ -157,6 +170,21 @@ namespace SyriRel.Tests
             int[] n = Counts(Scan());
             Ignores.remove_keyword("srtestdrv");
             Assert.Equal(new[] { 2, 0, 0, 0, 0, 0, 0, 1, 0, 1, 0, 1, 0, 0, 1 }, n);
+        }
+
+        [Fact]
+        public void TypeLibraryWithAMissingFileAndAKeyThatCannotBeReadAreReported()
+        {
+            Registry.SetValue(@"HKEY_CURRENT_USER\Software\SRTest\TypeLib\1.0\0\win32", "", Gone);
+            Assert.False(new ComActiveXEntriesAnalyzer().CheckTypeLibPath(RegistryUtil.GetKey(@"HKCU\Software\SRTest\TypeLib")));
+
+            // A key another program deletes while the scan walks it is not taken for empty.
+            RegistryUtil.CreateKey(@"HKU\srgone\sub");
+            using (RegistryKey k = RegistryUtil.GetKey(@"HKU\srgone\sub"))
+            {
+                RegistryUtil.DeleteKey(@"HKU\srgone");
+                Assert.False(new EmptyKeysAnalyzer().process(k));
+            }
         }
 
         [Fact]

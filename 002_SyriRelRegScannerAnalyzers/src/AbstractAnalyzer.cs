@@ -253,11 +253,12 @@ namespace SyriRel.RegScanner.Analyzers
 
         protected void AddValueError(string key, string value, string description)
         {
-            // An empty value name stands for the key itself, so it is also reported as a key
-            // error, and execution then carries on to the value checks below.
+            // An empty value name stands for the key itself, so it is reported as a key error
+            // only.
             if (value == "")
             {
                 AddKeyError(key, description);
+                return;
             }
 
             string[] keywords = SyriRel.Ignore.Ignores.get_keywords();
@@ -289,7 +290,7 @@ namespace SyriRel.RegScanner.Analyzers
                 LogManager.Log(ScanLogModuleName, "   ");
                 // The finding is recorded only while its key can still be opened, which drops
                 // entries whose key has vanished since the scan read it.
-                RegistryKey k = RegistryUtil.GetKey(key);
+                using (RegistryKey k = RegistryUtil.GetKey(key))
                 if (k != null)
                 {
                     AnalyserOutcome res = new ValueOutcome();
@@ -324,7 +325,7 @@ namespace SyriRel.RegScanner.Analyzers
 
                 // A key that cannot be opened yields no finding and no log entry, because logging
                 // happens only inside this branch.
-                RegistryKey k = RegistryUtil.GetKey(key);
+                using (RegistryKey k = RegistryUtil.GetKey(key))
                 if (k != null)
                 {
                     LogManager.Log(ScanLogModuleName, "   ");
@@ -371,7 +372,7 @@ namespace SyriRel.RegScanner.Analyzers
                 LogManager.Log(ScanLogModuleName, "v:   " + value);
                 LogManager.Log(ScanLogModuleName, "d:   " + description);
                 LogManager.Log(ScanLogModuleName, "   ");
-                RegistryKey k = RegistryUtil.GetKey(key);
+                using (RegistryKey k = RegistryUtil.GetKey(key))
                 if (k != null)
                 {
                     AnalyserOutcome res = new MRUOutcome();
@@ -531,11 +532,11 @@ namespace SyriRel.RegScanner.Analyzers
                 LogManager.Log(FixLogModuleName, " > fix");
 
                 // Only the keys are used; the counts are never read, and the dictionary just
-                // removes duplicates so each key is backed up once.
+                // removes duplicates so each key is backed up once. A file finding names no key.
                 Dictionary<string, int> toBackup = new Dictionary<string, int>();
                 foreach (AnalyserOutcome res in results)
                 {
-                    if (res.Active)
+                    if (res.Active && !(res is FileOutcome))
                     {
                         try
                         {
@@ -553,9 +554,11 @@ namespace SyriRel.RegScanner.Analyzers
                     }
                 }
 
+                List<string> notBackedUp = new List<string>();
                 foreach (KeyValuePair<string, int> kvp in toBackup)
                 {
-                    // A failed backup is logged and the fix still goes ahead for that key.
+                    // A failed backup is logged and the items of a key that still exists are
+                    // left unfixed; a vanished key has nothing to back up.
                     try
                     {
                         Backuper.backup(kvp.Key);
@@ -563,6 +566,8 @@ namespace SyriRel.RegScanner.Analyzers
                     catch (Exception ex)
                     {
                         LogManager.Log(FixLogModuleName, ex);
+                        using (RegistryKey k = RegistryUtil.GetKey(kvp.Key))
+                            if (k != null) notBackedUp.Add(kvp.Key);
                     }
                 }
                 
@@ -571,7 +576,7 @@ namespace SyriRel.RegScanner.Analyzers
                 {
                     if (res.Active)
                     {
-                        if (res.FixItem())
+                        if (!notBackedUp.Contains(res.Key) && res.FixItem())
                             LogManager.Log(FixLogModuleName, "Fixed:");
                         else
                             LogManager.Log(FixLogModuleName, "NOT Fixed:");

@@ -36,8 +36,8 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                     if (pat != null)
                     {
                         String actpat = pat;
-                        // The value is checked as stored, so a quoted path or one with environment
-                        // variables may be reported as missing.
+                        // The value is checked as stored (fileExists takes a quoted path and drops
+                        // arguments), so one with environment variables may be reported as missing.
                         if (!FileUtil.fileExists(actpat))
                         {
                             AddKeyError(item.Name,"Referenced file doesn't exist:");
@@ -50,6 +50,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                     LogManager.Log(Modules.SCAN_APPPATH, e);
                 }
             }
+            apppathkey.Close();
             LogManager.Log(Modules.SCAN_APPPATH, " < routine");
         }
 

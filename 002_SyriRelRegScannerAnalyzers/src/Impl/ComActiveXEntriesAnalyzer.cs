@@ -133,14 +133,14 @@ namespace SyriRel.RegScanner.Analyzers.Impl
         }
 
         /// <summary>
-        /// Only values containing "://" are checked on disk; anything else is reported as fine. The
+        /// Only drive paths, containing ":\", are checked on disk; anything else is reported as fine. The
         /// path is tried as given, under the system directory, and then both again with any suffix
         /// after the file name removed.
         /// </summary>
         private bool CheckFilePath(String path)
         {
             string g = path;
-            if (!g.Contains("://"))
+            if (!g.Contains(":\\"))
             {
                 return true;// because it is usally HKCR
             }
@@ -171,12 +171,12 @@ namespace SyriRel.RegScanner.Analyzers.Impl
         }
 
         /// <summary>
-        /// verifies if exist a path for the file
+        /// verifies if exist a path for the file; a library with no win32 entry counts as valid
         /// </summary>
         public bool CheckTypeLibPath(RegistryKey typelib)
         {
             if (typelib == null) return true;
-            bool exists = false;
+            bool exists = true;
 
             foreach (String tlibindex in typelib.GetSubKeyNames())
             {
@@ -306,7 +306,9 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                 {
                     try
                     {
-                        CheckTypeLibPath(typelibs.OpenSubKey(lib));
+                        RegistryKey tlib = typelibs.OpenSubKey(lib);
+                        if (!CheckTypeLibPath(tlib))
+                            AddKeyError(tlib.Name, "TypeLib file reference error");
                     }
                     catch (Exception)
                     {

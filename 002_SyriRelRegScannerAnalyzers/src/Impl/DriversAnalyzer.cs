@@ -29,7 +29,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                 {
                     try
                     {
-                        RegistryKey service = services.OpenSubKey(name);
+                        using (RegistryKey service = services.OpenSubKey(name))
                         if (service != null)
                         {
                             String image = (string)service.GetValue("ImagePath");
@@ -67,6 +67,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                         LogManager.Log(Modules.SCAN_DRIVERS, e);
                     }
                 }
+                services.Close();
             }
             LogManager.Log(Modules.SCAN_DRIVERS, " < routine");
         }

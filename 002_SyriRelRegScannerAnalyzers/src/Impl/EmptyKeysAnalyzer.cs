@@ -42,9 +42,10 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                         
                         foreach (string key in keys)
                         {
-                            // Short-circuit: once b is false, later subkeys are no longer visited,
-                            // so empty keys after the first non-empty sibling go unreported.
-                            b = b && process(k.OpenSubKey(key));
+                            // Every subkey is visited, so empty keys after a non-empty sibling are
+                            // reported too.
+                            using (RegistryKey sub = k.OpenSubKey(key))
+                                b = process(sub) && b;
                         }
 
                         // A key with subkeys whose subtrees are all empty is reported together
@@ -61,11 +62,14 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                     }
                     catch (Exception ex)
                     {
+                        // A key that cannot be read is not known to be empty.
+                        b = false;
                         LogManager.Log(Modules.SCAN_EMPTY_KEYS, ex);
                     }
                 }
                 catch (Exception ex)
                 {
+                    b = false;
                     LogManager.Log(Modules.SCAN_EMPTY_KEYS, ex);
                 }
                                     
@@ -89,7 +93,8 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                 if (s.ToUpper() == ".DEFAULT") continue;
                 try
                 {
-                    process(k.OpenSubKey(s));
+                    using (RegistryKey hive = k.OpenSubKey(s))
+                        process(hive);
 
                 }
                 catch (Exception ex)

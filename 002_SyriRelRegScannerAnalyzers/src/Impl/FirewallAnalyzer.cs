@@ -40,12 +40,12 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                 {
                     try
                     {
-                        // Rule data is read from the value name, split on '|' into fields such as
-                        // "App=C:\x.exe".
-                        string[] s = value.Split('|');
+                        // The value name only identifies the rule; its data is split on '|' into
+                        // fields such as "App=C:\x.exe".
+                        string[] s = ((string)k.GetValue(value)).Split('|');
                         foreach (string ss in s)
                         {
-                            if (ss.StartsWith("App"))
+                            if (ss.Split('=')[0] == "App")
                             {
                                 count++;
                                 // count runs across every rule in the key, so progress moves on
@@ -61,7 +61,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                                     AddValueError(k.Name, value, "Application not exists");
                                     continue;
                                 }
-                                else if (!FileExists(path[1]))
+                                else if (!FileExists(Environment.ExpandEnvironmentVariables(path[1])))
                                 {
                                     AddValueError(k.Name, value, "Application not exists");
                                     continue;

@@ -25,7 +25,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
             {
                 try
                 {
-                    RegistryKey tmp = root.OpenSubKey(roots);
+                    using (RegistryKey tmp = root.OpenSubKey(roots))
                     if (tmp != null)
                     {
                         count++;

@@ -42,10 +42,10 @@ namespace SyriRel.RegScanner.Analyzers.Impl
             {
                 try
                 {
-                    Microsoft.Win32.RegistryKey k = HKCR.OpenSubKey(hk);
+                    using (Microsoft.Win32.RegistryKey k = HKCR.OpenSubKey(hk))
                     if (k != null)
                     {
-                        Microsoft.Win32.RegistryKey k2 = k.OpenSubKey("OpenWithList");
+                        using (Microsoft.Win32.RegistryKey k2 = k.OpenSubKey("OpenWithList"))
                         if (k2 != null)
                         {
                             foreach (string b in k2.GetSubKeyNames())

@@ -61,28 +61,37 @@ namespace SyriRel.RegScanner.Analyzers.Impl
 
                             foreach (string f in adirfiles)
                             {
-                                WshShell shell = new WshShellClass();
-                                String _shortcutFile = f;
-
-                                IWshShortcut link = (IWshShortcut)shell.CreateShortcut(_shortcutFile);
-                                DriveInfo[] DI = DriveInfo.GetDrives();
-                                bool linkEqualFixed = false;
-                                foreach (DriveInfo di in DI)
+                                // One shortcut that cannot be read is logged and the rest of
+                                // the folder is still checked.
+                                try
                                 {
-                                    // Targets on removable, network or unmapped drives are never
-                                    // reported, since an empty or non-fixed target leaves
-                                    // linkEqualFixed false.
-                                    if (link.TargetPath.ToLower().StartsWith(di.RootDirectory.ToString().ToLower()) && (di.DriveType == DriveType.Fixed))
+                                    WshShell shell = new WshShellClass();
+                                    String _shortcutFile = f;
+
+                                    IWshShortcut link = (IWshShortcut)shell.CreateShortcut(_shortcutFile);
+                                    DriveInfo[] DI = DriveInfo.GetDrives();
+                                    bool linkEqualFixed = false;
+                                    foreach (DriveInfo di in DI)
                                     {
-                                        linkEqualFixed = true;
+                                        // Targets on removable, network or unmapped drives are never
+                                        // reported, since an empty or non-fixed target leaves
+                                        // linkEqualFixed false.
+                                        if (link.TargetPath.ToLower().StartsWith(di.RootDirectory.ToString().ToLower()) && (di.DriveType == DriveType.Fixed))
+                                        {
+                                            linkEqualFixed = true;
+                                        }
+                                    }
+                                    if (linkEqualFixed)
+                                    {
+                                        if (!FileExists(link.TargetPath))
+                                        {
+                                            AddFileError(link.FullName, "Link to nowhere:");
+                                        }
                                     }
                                 }
-                                if (linkEqualFixed)
+                                catch (Exception ex)
                                 {
-                                    if (!FileExists(link.TargetPath))
-                                    {
-                                        AddFileError(link.FullName, "Link to nowhere:");
-                                    }
+                                    LogManager.Log(Modules.SCAN_SHORTCUTS, ex);
                                 }
                             }
                         }

@@ -33,6 +33,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl {
 				    // to a missing file is reported.
 				    if (path != null && path != "" && !FileUtil.fileExists(path))
 					    this.AddKeyError(selectedInstall.Name, "File doesn't exist:");
+				    selectedInstall.Close();
 				} catch (Exception innerEx) {
                     LogManager.Log(Modules.SCAN_UNINISTALL, innerEx);
 				}

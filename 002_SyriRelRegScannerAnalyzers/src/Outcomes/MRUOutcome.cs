@@ -20,15 +20,15 @@ namespace SyriRel.RegScanner.Analyzers.Outcomes
             IsFixed = true;
             try
             {
-                RegistryKey key = RegistryUtil.GetWritableKey(Key);
+                using (RegistryKey key = RegistryUtil.GetWritableKey(Key))
                 if (key != null)
                 {
                     String mrulist = (string)key.GetValue("MRUList");
                     List<String> newvalues = new List<string>();
                     int i;
-                    // Every listed value is deleted, kept or not; the kept ones are rewritten
-                    // below. A missing MRUList makes mrulist null and throws, which counts as a
-                    // failed fix.
+                    // Every listed value is deleted, kept or not, and one already gone is passed
+                    // over; the kept ones are rewritten below. A missing MRUList makes mrulist
+                    // null and throws, which counts as a failed fix.
                     for (i = 0; i < mrulist.Length; ++i)
                     {
                         if (!Value.Contains(mrulist[i].ToString()))
@@ -37,7 +37,7 @@ namespace SyriRel.RegScanner.Analyzers.Outcomes
                             if (oldvalue != null)
                                 newvalues.Add(oldvalue);
                         }
-                        key.DeleteValue(mrulist[i].ToString());
+                        key.DeleteValue(mrulist[i].ToString(), false);
                     }
                     // Kept entries are renamed in order from 'a', e.g. list "cab" without 'a'
                     // leaves values c and b, stored as a and b with MRUList "ab".

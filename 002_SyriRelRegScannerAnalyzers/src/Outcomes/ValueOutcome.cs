@@ -19,7 +19,7 @@ namespace SyriRel.RegScanner.Analyzers.Outcomes
             IsFixed = true;
             try
             {
-                RegistryKey key = RegistryUtil.GetWritableKey(Key);
+                using (RegistryKey key = RegistryUtil.GetWritableKey(Key))
                 if (key != null)
                 {
                     object o = key.GetValue(Value);

@@ -139,7 +139,7 @@ namespace SyriRel.RegScanner
             }
         }
 
-        public string ErrorsFound { get { return analyzers[CurrentAnalyzer].ErrorCount.ToString(); } }
+        public string ErrorsFound { get { return analyzers.Count > CurrentAnalyzer ? analyzers[CurrentAnalyzer].ErrorCount.ToString() : ""; } }
 
         /// <summary>
         /// id is a decimal index into Analyzers; a bad string makes int.Parse throw and a bad index

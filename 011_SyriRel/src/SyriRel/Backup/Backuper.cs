@@ -41,7 +41,9 @@ namespace SyriRel.Backup
             }
             catch ( Exception e )
             {
+                // Logged and passed on, so a caller does not go ahead without the backup.
                 LogManager.Log(Modules.ERRORS, e);
+                throw;
             }
         }
 
