@@ -1,6 +1,9 @@
 using System;
+using System.IO;
 using Microsoft.Win32;
+using SyriRel.FolderZipper;
 using SyriRel.Ignore;
+using SyriRel.Logger;
 using SyriRel.RegistryUtility;
 using Xunit;
 
@@ -49,6 +52,40 @@ namespace SyriRel.Tests
             RegistryUtil.DeleteKey(@"HKCU\Software\SyriRelTest");
             Assert.Null(RegistryUtil.GetKey(@"HKCU\Software\SyriRelTest"));
             RegistryUtil.DeleteKey(@"HKCU\Software\SyriRelTest");
+        }
+
+        static string Temp()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        }
+
+        [Fact]
+        public void AnExceptionNeverThrownIsLoggedAndLaterLinesFollowIt()
+        {
+            string dir = Temp();
+            foreach (ILogger log in new ILogger[] { new PlainTextLogger(dir + "/plain.log"), new TimeStampLogger(dir + "/stamped.log") })
+            {
+                log.Log(new Exception("never thrown"));
+                log.Log("after");
+            }
+            foreach (string name in new[] { "/plain.log", "/stamped.log" })
+            {
+                string text = File.ReadAllText(dir + name);
+                Assert.Contains("Exception occured: never thrown", text);
+                Assert.Contains("after", text);
+            }
+        }
+
+        [Fact]
+        public void AFolderZippedWithItsSubfoldersIsExtractedWhole()
+        {
+            string dir = Temp(), other = Temp();
+            Directory.CreateDirectory(dir + "/logs/sub");
+            File.WriteAllText(dir + "/logs/sub/a.log", "x");
+            ZipUtil.ZipFiles(dir + "/logs", "..\\logs.zip", null);
+            File.Move(dir + "/logs.zip", other + "/logs.zip");
+            Assert.True(ZipUtil.UnZipFile(other + "/logs.zip"));
+            Assert.Equal("x", File.ReadAllText(other + "/logs/sub/a.log"));
         }
     }
 }

@@ -230,6 +230,14 @@ namespace SyriRel.Tests
         }
 
         [Fact]
+        public void RSListenerCreateKeyReturnsAKeyThatCanBeRead()
+        {
+            Type util = Assembly.LoadFrom(Bin + "/RSListener.exe").GetType("RSListener.RegistryUtil");
+            using (RegistryKey key = (RegistryKey)util.GetMethod("CreateKey").Invoke(null, new object[] { @"HKLM\SOFTWARE\SyriRel" }))
+                Assert.NotNull(key.GetValue("Path"));
+        }
+
+        [Fact]
         public void RSListenerStartsASilentScanWhileRSStarterRunsAndSyriRelDoesNot()
         {
             string reg = Reg("<value name=\"Path\" type=\"string\">" + Bin + "</value>"), dir = Temp();

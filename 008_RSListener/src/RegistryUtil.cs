@@ -163,11 +163,7 @@ namespace RSListener
             }
             finally
             {
-                // The key returned is closed here before the caller receives it.
-                if (closeHiveKey != null)
-                {
-                    closeHiveKey.Close();
-                }
+                // Only the hive is closed here; the key returned stays open for the caller.
                 openedRegistryKeyValue.Close();
             }
         }

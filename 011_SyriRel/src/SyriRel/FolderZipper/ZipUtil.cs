@@ -79,7 +79,7 @@ namespace SyriRel.FolderZipper
             {
                 if (File.Exists(inputPathOfZipFile))
                 {
-                    string outPath = System.IO.Path.GetDirectoryName(inputPathOfZipFile);
+                    string outPath = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(inputPathOfZipFile));
                     using (ZipInputStream zipInputStream = new ZipInputStream(File.OpenRead(inputPathOfZipFile)))
                     {
                         ZipEntry zipEntry;
@@ -99,6 +99,8 @@ namespace SyriRel.FolderZipper
                                     // simply not read and GetNextEntry moves past it.
                                     if (!File.Exists(exisPath))
                                     {
+                                        // Archives need not hold an entry for each folder.
+                                        Directory.CreateDirectory(Path.GetDirectoryName(exisPath));
                                         using (FileStream fileWriter = File.Create(outPath + "\\" + zipEntry.Name))
                                         {
                                             int size = 2048;
@@ -232,45 +234,49 @@ namespace SyriRel.FolderZipper
         /// </summary>
         public static void UnZipFiles(string zipPathAndFile, string outputFolder, string password, bool deleteZipFile)
         {
-            ZipInputStream s = new ZipInputStream(File.OpenRead(zipPathAndFile));
-            if (password != null && password != String.Empty) s.Password = password;
-            ZipEntry theEntry;
-            while ((theEntry = s.GetNextEntry()) != null)
+            using (ZipInputStream s = new ZipInputStream(File.OpenRead(zipPathAndFile)))
             {
-                string directoryName = outputFolder;
-
-                string fileName = System.IO.Path.GetFileName(theEntry.Name);
-
-                // An empty outputFolder skips creation and paths resolve from a leading separator.
-                if (directoryName != "") Directory.CreateDirectory(directoryName);
-
-                if (fileName != String.Empty && theEntry.Name.IndexOf(".ini") < 0)
+                if (password != null && password != String.Empty) s.Password = password;
+                ZipEntry theEntry;
+                while ((theEntry = s.GetNextEntry()) != null)
                 {
-                    string fullPath = directoryName + @"\" + theEntry.Name;
-                    // Drops a space right after a separator in the joined path, e.g. "out\ a.txt"
-                    // becomes "out\a.txt".
-                    fullPath = fullPath.Replace(@"\ ", @"\");
-                    // Throws InvalidDataException before anything is written when the entry would
-                    // land outside outputFolder.
-                    EnsureInsideFolder(directoryName, fullPath);
-                    string fullDirPath = Path.GetDirectoryName(fullPath);
-                    if (!Directory.Exists(fullDirPath)) Directory.CreateDirectory(fullDirPath);
-                    FileStream streamWriter = File.Create(fullPath);
-                    int size = 2048;
-                    byte[] data = new byte[2048];
-                    while (true)
+                    string directoryName = outputFolder;
+
+                    string fileName = System.IO.Path.GetFileName(theEntry.Name);
+
+                    // An empty outputFolder skips creation and paths resolve from a leading separator.
+                    if (directoryName != "") Directory.CreateDirectory(directoryName);
+
+                    if (fileName != String.Empty && theEntry.Name.IndexOf(".ini") < 0)
                     {
-                        size = s.Read(data, 0, data.Length);
-                        if (size > 0)
+                        string fullPath = directoryName + @"\" + theEntry.Name;
+                        // Drops a space right after a separator in the joined path, e.g. "out\ a.txt"
+                        // becomes "out\a.txt".
+                        fullPath = fullPath.Replace(@"\ ", @"\");
+                        // Throws InvalidDataException before anything is written when the entry would
+                        // land outside outputFolder.
+                        EnsureInsideFolder(directoryName, fullPath);
+                        string fullDirPath = Path.GetDirectoryName(fullPath);
+                        if (!Directory.Exists(fullDirPath)) Directory.CreateDirectory(fullDirPath);
+                        using (FileStream streamWriter = File.Create(fullPath))
                         {
-                            streamWriter.Write(data, 0, size);
+                            int size = 2048;
+                            byte[] data = new byte[2048];
+                            while (true)
+                            {
+                                size = s.Read(data, 0, data.Length);
+                                if (size > 0)
+                                {
+                                    streamWriter.Write(data, 0, size);
+                                }
+                                else break;
+                            }
+                            streamWriter.Close();
                         }
-                        else break;
                     }
-                    streamWriter.Close();
                 }
+                s.Close();
             }
-            s.Close();
             // The zip is deleted only after every entry has been extracted; any earlier exception
             // leaves it in place.
             if (deleteZipFile) File.Delete(zipPathAndFile);

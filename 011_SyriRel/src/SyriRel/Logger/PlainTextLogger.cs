@@ -47,20 +47,22 @@ namespace SyriRel.Logger
             // rest of the record quietly. The lines written before that point stay in the file.
             try
             {
-                TextWriter tw = new StreamWriter(filename, true);
-                // Passing true asks for file and line information, which is available only when
-                // debug symbols are present. Otherwise the file is null and the position is 0:0.
-                StackTrace st = new StackTrace(ex, true);
-                tw.WriteLine("*****  Exception occured: " + ex.Message + " *****");
-                tw.WriteLine("*****      in method: " + ex.TargetSite.DeclaringType +
-                    "::" + st.GetFrame(0).GetMethod() + " *****");
-                tw.WriteLine("*****      in file: " + ex.TargetSite.Module.FullyQualifiedName +
-                    "::" + st.GetFrame(0).GetFileName() + " *****");
-                tw.WriteLine("*****      at position: " + st.GetFrame(0).GetFileLineNumber() +
-                    ":" + st.GetFrame(0).GetFileColumnNumber() + " *****");
-                tw.WriteLine("*****      with trace: ");
-                tw.WriteLine(ex.StackTrace);
-                tw.Close();
+                using (TextWriter tw = new StreamWriter(filename, true))
+                {
+                    // Passing true asks for file and line information, which is available only when
+                    // debug symbols are present. Otherwise the file is null and the position is 0:0.
+                    StackTrace st = new StackTrace(ex, true);
+                    tw.WriteLine("*****  Exception occured: " + ex.Message + " *****");
+                    tw.WriteLine("*****      in method: " + ex.TargetSite.DeclaringType +
+                        "::" + st.GetFrame(0).GetMethod() + " *****");
+                    tw.WriteLine("*****      in file: " + ex.TargetSite.Module.FullyQualifiedName +
+                        "::" + st.GetFrame(0).GetFileName() + " *****");
+                    tw.WriteLine("*****      at position: " + st.GetFrame(0).GetFileLineNumber() +
+                        ":" + st.GetFrame(0).GetFileColumnNumber() + " *****");
+                    tw.WriteLine("*****      with trace: ");
+                    tw.WriteLine(ex.StackTrace);
+                    tw.Close();
+                }
             }
             catch
             {

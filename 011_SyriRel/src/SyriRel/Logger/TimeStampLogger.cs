@@ -40,25 +40,27 @@ namespace SyriRel.Logger
         {
             try
             {
-                TextWriter tw = new StreamWriter(filename, true);
-                StackTrace st = new StackTrace(ex, true);
-                // Failures partway through leave a partial record, as in PlainTextLogger.
-                tw.WriteLine("[" + DateTime.Now.ToLongTimeString() +
-                    "] *****  Exception occured: " + ex.Message + " *****");
-                tw.WriteLine("[" + DateTime.Now.ToLongTimeString() +
-                    "] *****      in method: " + ex.TargetSite.DeclaringType +
-                    "::" + st.GetFrame(0).GetMethod() + " *****");
-                tw.WriteLine("[" + DateTime.Now.ToLongTimeString() +
-                    "] *****      in file: " + ex.TargetSite.Module.FullyQualifiedName +
-                    "::" + st.GetFrame(0).GetFileName() + " *****");
-                tw.WriteLine("[" + DateTime.Now.ToLongTimeString() +
-                    "] *****      at position: " + st.GetFrame(0).GetFileLineNumber() +
-                    ":" + st.GetFrame(0).GetFileColumnNumber() + " *****");
-                tw.WriteLine("[" + DateTime.Now.ToLongTimeString() +
-                    "] *****      with trace: ");
-                tw.WriteLine("[" + DateTime.Now.ToLongTimeString() +
-                    "] " + ex.StackTrace);
-                tw.Close();
+                using (TextWriter tw = new StreamWriter(filename, true))
+                {
+                    StackTrace st = new StackTrace(ex, true);
+                    // Failures partway through leave a partial record, as in PlainTextLogger.
+                    tw.WriteLine("[" + DateTime.Now.ToLongTimeString() +
+                        "] *****  Exception occured: " + ex.Message + " *****");
+                    tw.WriteLine("[" + DateTime.Now.ToLongTimeString() +
+                        "] *****      in method: " + ex.TargetSite.DeclaringType +
+                        "::" + st.GetFrame(0).GetMethod() + " *****");
+                    tw.WriteLine("[" + DateTime.Now.ToLongTimeString() +
+                        "] *****      in file: " + ex.TargetSite.Module.FullyQualifiedName +
+                        "::" + st.GetFrame(0).GetFileName() + " *****");
+                    tw.WriteLine("[" + DateTime.Now.ToLongTimeString() +
+                        "] *****      at position: " + st.GetFrame(0).GetFileLineNumber() +
+                        ":" + st.GetFrame(0).GetFileColumnNumber() + " *****");
+                    tw.WriteLine("[" + DateTime.Now.ToLongTimeString() +
+                        "] *****      with trace: ");
+                    tw.WriteLine("[" + DateTime.Now.ToLongTimeString() +
+                        "] " + ex.StackTrace);
+                    tw.Close();
+                }
             }
             catch
             {
