@@ -146,8 +146,6 @@ namespace RSAgent
             }
             finally
             {
-                if (result != null)
-                    result.Close();
                 hive.Close();
             }
         }

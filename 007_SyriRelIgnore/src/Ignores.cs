@@ -42,9 +42,8 @@ namespace SyriRel.Ignore
 
             try
             {
-                RegistryKey key = RegistryUtil.GetWritableKey(root);
-                key.DeleteValue(value);
-                key.Close();
+                using (RegistryKey key = RegistryUtil.GetWritableKey(root))
+                    key.DeleteValue(value);
             }
             catch (Exception exc)
             {
@@ -64,11 +63,12 @@ namespace SyriRel.Ignore
 
             try
             {
-                RegistryKey key = RegistryUtil.GetWritableKey(root);
+                RegistryKey key = RegistryUtil.GetKey(root);
                 if (key != null)
                 {
                     if (key.GetValue(value) != null)
                     { key.Close(); return true; }
+                    key.Close();
                 }
             }
             catch (Exception exc)

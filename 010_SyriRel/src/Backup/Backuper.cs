@@ -68,6 +68,17 @@ namespace SyriRel.Backup
                                     rk.SetValue(name, value, rkind);
                                 }
                                 else
+                                    if (RegistryValueKind.MultiString.ToString() == kind)
+                                    {
+                                        rkind = (RegistryValueKind)RegistryValueKind.MultiString;
+                                        String[] m = new String[int.Parse(tr.ReadLine())];
+                                        for (int k = 0; k < m.Length; k++)
+                                        {
+                                            m[k] = tr.ReadLine();
+                                        }
+                                        rk.SetValue(name, m, rkind);
+                                    }
+                                else
                                 {
                                     // Every other kind is restored from a single text line. A kind
                                     // name not matched below falls back to Unknown.
@@ -151,6 +162,17 @@ namespace SyriRel.Backup
 
                         case RegistryValueKind.QWord:
                             output.WriteLine(((Int64)tmp.GetValue(name)).ToString());
+                            not_write = true;
+                            break;
+
+                        case RegistryValueKind.MultiString:
+                            // Like binary data: a count line, then one string per line.
+                            string[] m = (string[])tmp.GetValue(name);
+                            output.WriteLine(m.Length);
+                            foreach (String line in m)
+                            {
+                                output.WriteLine(line);
+                            }
                             not_write = true;
                             break;
                     }

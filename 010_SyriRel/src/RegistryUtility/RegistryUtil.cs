@@ -20,12 +20,14 @@ namespace SyriRel.RegistryUtility {
       }
       string keyName = temp.Name;
       RegistryKey parent = RegistryUtil.GetParent(temp);
+      temp.Close();
       string parentName = parent.Name;
 
       // The relative name is the full name minus the parent name and its separator. For example
       // "HKEY_CURRENT_USER\A\B" under "HKEY_CURRENT_USER\A" gives "B", and the whole subtree under
       // it is deleted.
       parent.DeleteSubKeyTree(keyName.Substring(parentName.Length + 1));
+      parent.Close();
     }
   }
 }

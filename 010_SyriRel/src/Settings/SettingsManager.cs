@@ -12,11 +12,12 @@ namespace SyriRel.Settings
               // CreateKey makes sure the settings key exists before it is read. Its return value
               // is closed, so it is replaced straight away.
               Microsoft.Win32.RegistryKey rk = RegistryUtil.CreateKey("HKLM\\SOFTWARE\\SyriRel");
-              rk = RegistryUtil.GetKey("HKLM\\SOFTWARE");
-              rk = rk.OpenSubKey("SyriRel");
+              using (Microsoft.Win32.RegistryKey software = RegistryUtil.GetKey("HKLM\\SOFTWARE"))
+                rk = software.OpenSubKey("SyriRel");
               // A missing value or a non-numeric value falls into the catch and reads as false.
               // Any nonzero number reads as true.
-              val = int.Parse(rk.GetValue(name).ToString());
+              using (rk)
+                val = int.Parse(rk.GetValue(name).ToString());
             }
             catch (Exception)
             {
@@ -29,8 +30,8 @@ namespace SyriRel.Settings
         public static string getStringOption(string name)
         {
             Microsoft.Win32.RegistryKey rk = RegistryUtil.CreateKey("HKLM\\SOFTWARE\\SyriRel");
-            rk = RegistryUtil.GetKey("HKLM\\SOFTWARE");
-            rk = rk.OpenSubKey("SyriRel");
+            using (Microsoft.Win32.RegistryKey software = RegistryUtil.GetKey("HKLM\\SOFTWARE"))
+                rk = software.OpenSubKey("SyriRel");
             string val;
             // A missing value yields the empty string instead of null.
             if (rk.GetValue(name) != null)
@@ -41,6 +42,7 @@ namespace SyriRel.Settings
             {
                 val = "";
             }
+            rk.Close();
 
             return val;
 

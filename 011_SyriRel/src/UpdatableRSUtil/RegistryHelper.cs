@@ -12,7 +12,7 @@ namespace UpdatableRSUtil
     /// </summary>
     public class RegistryHelper
     {
-        private static Dictionary<string, RegistryKey> Hives = new Dictionary<string, RegistryKey>();
+        private static Dictionary<string, RegistryKey> Hives = new Dictionary<string, RegistryKey>(StringComparer.OrdinalIgnoreCase);
         private const string CLASSES_ROOT = "HKEY_CLASSES_ROOT";
         private const string CURRENT_USER = "HKEY_CURRENT_USER";
         private const string LOCAL_MACHINE = "HKEY_LOCAL_MACHINE";

@@ -61,9 +61,10 @@ namespace SyriRel.Backup
             
             try
             {
-                // UnZipFile reports failure by returning false, so a failed extraction shows up
-                // later as a missing file in Restore.
-                ZipUtil.UnZipFile(file);
+                // UnZipFile reports failure by returning false; without the extracted file the
+                // blacklist below is left as it is.
+                if (!ZipUtil.UnZipFile(file) || !File.Exists(backupFile))
+                    throw new FileNotFoundException("The backup could not be extracted.", backupFile);
                 //--bypass KeyPermission
                 RegistryUtil.CreateKey(@"HKLM\SOFTWARE\SyriRel\BlackList");
                 RegistryUtil.DeleteKey(@"HKLM\SOFTWARE\SyriRel\BlackList");

@@ -136,8 +136,8 @@ namespace SyriRel.RegistryUtility
             {
                 // Any failure, including a missing key or a non-string value, returns an empty
                 // string; a missing value returns null.
-                Microsoft.Win32.RegistryKey _key = RegistryUtil.GetWritableKey("HKLM\\Software\\SyriRel");
-                return (string)_key.GetValue(name);
+                using (Microsoft.Win32.RegistryKey _key = RegistryUtil.GetWritableKey("HKLM\\Software\\SyriRel"))
+                    return (string)_key.GetValue(name);
             }
             catch ( Exception )
             {
@@ -212,7 +212,7 @@ namespace SyriRel.RegistryUtility
             /// <param name="TokenHandle">Receives a handle identifying the newly opened access token when the function returns.</param>
             /// <returns>If the function succeeds, the return value is TRUE. 
             /// If the function fails, the return value is 0.  To retrieve extended error information, call GetLastError. </returns>
-            [DllImport("advapi32.dll")]
+            [DllImport("advapi32.dll", SetLastError = true)]
             extern static int OpenProcessToken(IntPtr ProcessHandle, int DesiredAccess, ref IntPtr TokenHandle);
             /// <summary>
             /// Retrieves the locally unique identifier (LUID) used on a specified system to locally represent the specified privilege name.
@@ -222,7 +222,7 @@ namespace SyriRel.RegistryUtility
             /// <param name="lpLuid">Pointer to a variable that receives the LUID by which the privilege is known on the system specified by the lpSystemName parameter.</param>
             /// <returns>If the function succeeds, the return value is TRUE. If the function fails, the return value is zero. 
             /// To get extended error information, call GetLastError. </returns>
-            [DllImport("advapi32.dll")]
+            [DllImport("advapi32.dll", SetLastError = true)]
             extern static int LookupPrivilegeValue(string lpSystemName, string lpName, ref LUID lpLuid);
             /// <summary>
             /// Enables or disables privileges in a specified access token. Enabling or disabling privileges in an access token requires TOKEN_ADJUST_PRIVILEGES access. 
@@ -235,7 +235,7 @@ namespace SyriRel.RegistryUtility
             /// <param name="ReturnLength">Pointer to a variable that receives the required size, in bytes, of the buffer pointed to by the PreviousState parameter. This parameter can be NULL if the PreviousState parameter is NULL.</param>
             /// <returns>If the function succeeds, the return value is nonzero.
             /// If the function fails, the return value is zero. To get extended error information, call GetLastError. Even if AdjustTokenPrivileges enables or disables all privileges, the function returns TRUE. If the token does not have the specified privilege, the error code is ERROR_NOT_ALL_ASSIGNED. </returns>
-            [DllImport("advapi32.dll")]
+            [DllImport("advapi32.dll", SetLastError = true)]
             extern static int AdjustTokenPrivileges(IntPtr TokenHandle,
                int DisableAllPrivileges, ref TOKEN_PRIVILEGES NewState,
                int BufferLength, ref TOKEN_PRIVILEGES
@@ -247,8 +247,13 @@ namespace SyriRel.RegistryUtility
             /// <param name="dwReserved">Reserved.</param>
             /// <returns>If the function succeeds, the return value is nonzero. 
             /// If the function fails, the return value is zero. To get extended error information, call GetLastError. </returns>
-            [DllImport("user32.dll")]
+            [DllImport("user32.dll", SetLastError = true)]
             extern static int ExitWindowsEx(int uFlags, int dwReserved);
+            /// <summary>
+            /// Closes an open object handle, such as the token that OpenProcessToken returns.
+            /// </summary>
+            [DllImport("kernel32.dll")]
+            extern static int CloseHandle(IntPtr hObject);
             /// <summary>
             /// Formats a message string. The function requires a message definition as input. The message definition can come from a buffer passed into the function. It can come from a message table resource in an already-loaded module. Or the caller can ask the function to search the system's message table resource(s) for the message definition. The function finds the message definition in a message table resource based on a message identifier and a language identifier. The function copies the formatted message text to an output buffer, processing any embedded insert sequences if requested.
             /// </summary>
@@ -328,17 +333,24 @@ namespace SyriRel.RegistryUtility
                 if (OpenProcessToken(Process.GetCurrentProcess().Handle, TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY, ref hToken) == 0)
                     throw new PrivilegeException(FormatError(Marshal.GetLastWin32Error()));
 
-                if (LookupPrivilegeValue("", privilege, ref tmpLuid) == 0)
-                    throw new PrivilegeException(FormatError(Marshal.GetLastWin32Error()));
-                // TOKEN_PRIVILEGES here holds exactly one privilege, matching the single-entry
-                // struct layout.
-                tkp.PrivilegeCount = 1;
-                tkp.Privileges.Attributes = SE_PRIVILEGE_ENABLED;
-                tkp.Privileges.pLuid = tmpLuid;
-                // A nonzero return does not prove the privilege was granted; it can still report
-                // ERROR_NOT_ALL_ASSIGNED.
-                if (AdjustTokenPrivileges(hToken, 0, ref tkp, Marshal.SizeOf(tkp), ref tkpNewButIgnored, ref lBufferNeeded) == 0)
-                    throw new PrivilegeException(FormatError(Marshal.GetLastWin32Error()));
+                try
+                {
+                    if (LookupPrivilegeValue("", privilege, ref tmpLuid) == 0)
+                        throw new PrivilegeException(FormatError(Marshal.GetLastWin32Error()));
+                    // TOKEN_PRIVILEGES here holds exactly one privilege, matching the single-entry
+                    // struct layout.
+                    tkp.PrivilegeCount = 1;
+                    tkp.Privileges.Attributes = SE_PRIVILEGE_ENABLED;
+                    tkp.Privileges.pLuid = tmpLuid;
+                    // A nonzero return does not prove the privilege was granted; it can still report
+                    // ERROR_NOT_ALL_ASSIGNED.
+                    if (AdjustTokenPrivileges(hToken, 0, ref tkp, Marshal.SizeOf(tkp), ref tkpNewButIgnored, ref lBufferNeeded) == 0)
+                        throw new PrivilegeException(FormatError(Marshal.GetLastWin32Error()));
+                }
+                finally
+                {
+                    CloseHandle(hToken);
+                }
             }
 
             protected static void SuspendSystem(bool hibernate, bool force)
