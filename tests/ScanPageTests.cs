@@ -147,6 +147,25 @@ namespace SyriRel.Tests
             Store.SetOption("fix_after_serial_input", false);
         }
 
+        // After a fix, 101 firewall rules for missing programs bring the next scan from GOOD (up to 100 items) to MODERATE.
+        [Fact]
+        public void AScanAgainFromTheFindingsRatesTheHealthByItsOwnCount()
+        {
+            Window(f =>
+            {
+                Click(Scan(f).Controls["btnNext"]);
+                Assert.Contains("GOOD", Texts(Shown(f)));
+                MessageDispatcher.SendMessage("go_fining", null);
+                Until(() => Shown(f).Controls["gcResults"] != null);
+                for (int i = 0; i < 101; i++) Registry.SetValue(EngineTests.Fw, "v2.10|App=" + EngineTests.Gone + i + "|", "");
+                MessageDispatcher.SendMessage("scan", null);
+                Click(Scan(f).Controls["btnNext"]);
+                Assert.Contains("MODERATE", Texts(Shown(f)));
+            });
+            using (RegistryKey k = RegistryUtil.GetWritableKey(EngineTests.Fw))
+                foreach (string v in k.GetValueNames().Where(v => v.Contains(EngineTests.Gone) && !v.Contains(EngineTests.Gone + "|"))) k.DeleteValue(v);
+        }
+
         [Fact]
         public void NothingFoundShowsNoItemsWhoseNextGoesToTheResultsAndAScanCanRunAgain()
         {

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using SyriRel.Backup;
 using SyriRel.Controls;
+using SyriRel.Controls.Pages;
 using SyriRel.DataStore;
 using SyriRel.GridViewControl;
 using SyriRel.RegistryUtility;
@@ -211,6 +212,34 @@ namespace SyriRel.Tests
                 Assert.Equal(new[] { "SrLM" }, RegistryUtil.GetKey(@"HKLM" + Run).GetValueNames());
                 Assert.Equal(new[] { "SrCU", "SrOff" }, RegistryUtil.GetKey(@"HKCU" + Run).GetValueNames().OrderBy(n => n));
                 Assert.Equal(new[] { "Enabled", "Enabled", "Enabled" }, Column(grid, 3));
+            });
+        }
+
+        // A view built on a worker thread, as MainPanel.LoadInBG does, while the window draws it:
+        // the worker waits for the window's thread to attach the view, and the window for the page's lock.
+        static void Race(SyriRelPage page, ThreadStart prepare, string key)
+        {
+            form.Controls.Add(page);
+            Thread worker = new Thread(prepare) { IsBackground = true };
+            worker.Start();
+            while (worker.IsAlive && worker.ThreadState != ThreadState.WaitSleepJoin) Thread.Sleep(5);
+            page.Message(key, null);
+            MainWindowTests.Pump(() => !worker.IsAlive && page.Controls.OfType<Panel>().Count(p => p.Visible) == 1);
+        }
+
+        [Fact]
+        public void ViewsBuiltOnAWorkerWhileTheWindowDrawsThemDoNotHang()
+        {
+            OnOwnThread(() =>
+            {
+                BackupPage backup = new BackupPage();
+                Race(backup, backup.PrepareBackupsPage, "backup");
+                StartupPage startup = new StartupPage();
+                Race(startup, startup.PrepareStartupPage, "remove");
+                SettingsPage settings = new SettingsPage();
+                Race(settings, settings.PrepareGeneralSettingsPage, "general_settings");
+                ScanPage scan = new ScanPage();
+                Race(scan, scan.PrepareScanSelectPage, "scan");
             });
         }
     }

@@ -137,7 +137,7 @@ namespace SyriRel.Controls.Pages
                 }
                 else
                 {
-                    this.Invoke(new AddPageDelegate(AddBackupPage));
+                    this.BeginInvoke(new AddPageDelegate(AddBackupPage));
                 }
 
             }

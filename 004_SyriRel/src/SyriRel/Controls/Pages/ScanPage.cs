@@ -226,11 +226,11 @@ namespace SyriRel.Controls.Pages
                 }
                 else
                 {
-                    Invoke(new AddPageDelegate(AddSelectScanPanel));
+                    BeginInvoke(new AddPageDelegate(AddSelectScanPanel));
                 }
 
-                // Set only after the panel has been added, so ScanSelectPageReady never reports
-                // true for a panel that is not yet parented.
+                // Set only after the panel has been added or, off the main thread, its adding
+                // posted to the main thread.
                 scanSelectPageReady = true;
             }
         }
@@ -520,7 +520,7 @@ namespace SyriRel.Controls.Pages
                 }
                 else
                 {
-                    Invoke(new AddPageDelegate(AddScanningPanel));
+                    BeginInvoke(new AddPageDelegate(AddScanningPanel));
                 }
             }
         }
@@ -811,8 +811,9 @@ namespace SyriRel.Controls.Pages
                 lblHealthStatus.Left = 245;
                 selectFixPanel.Controls.Add(lblHealthStatus);
 
-                // Health bands by TotalErrors at build time: 0..100 is GOOD, 101..300 is MODERATE,
-                // 301 and up is SEVERE. For example, 300 gives MODERATE and 301 gives SEVERE.
+                // Health bands by TotalErrors at build time, set again on later visits in
+                // DrawSelectFixItemsPage: 0..100 is GOOD, 101..300 is MODERATE, 301 and up is
+                // SEVERE. For example, 300 gives MODERATE and 301 gives SEVERE.
                 if (Scanner.Instance.TotalErrors < 101)
                 {
                     lblHealthStatus.Text = "GOOD";
@@ -888,7 +889,7 @@ namespace SyriRel.Controls.Pages
                 }
                 else
                 {
-                    Invoke(new AddPageDelegate(AddSelectFixPage));
+                    BeginInvoke(new AddPageDelegate(AddSelectFixPage));
                 }
             }
         }
@@ -921,6 +922,9 @@ namespace SyriRel.Controls.Pages
                 selectFixPanel.Show();
 
                 lblLastScanFoundNumber.Text = Scanner.Instance.TotalErrors.ToString() + " Total Errors!";
+                int errors = Scanner.Instance.TotalErrors;
+                lblHealthStatus.Text = errors < 101 ? "GOOD" : errors < 301 ? "MODERATE" : "SEVERE";
+                lblHealthStatus.ForeColor = errors < 101 ? Color.FromArgb(66, 117, 15) : errors < 301 ? Color.FromArgb(231, 103, 0) : Color.FromArgb(255, 0, 0);
             }
 
             currentPanel = selectFixPanel;
@@ -1086,7 +1090,7 @@ namespace SyriRel.Controls.Pages
                 }
                 else
                 {
-                    Invoke(new AddPageDelegate(AddNoErrorsPage));
+                    BeginInvoke(new AddPageDelegate(AddNoErrorsPage));
                 }
             }
         }
@@ -1195,7 +1199,7 @@ namespace SyriRel.Controls.Pages
                 }
                 else
                 {
-                    Invoke(new AddPageDelegate(AddFixingPage));
+                    BeginInvoke(new AddPageDelegate(AddFixingPage));
                 }
 
                 fixingPageReady = true;
@@ -1405,7 +1409,7 @@ namespace SyriRel.Controls.Pages
                 }
                 else
                 {
-                    Invoke(new AddPageDelegate(AddResultsPage));
+                    BeginInvoke(new AddPageDelegate(AddResultsPage));
                 }
 
                 resultsPageReady = true;
@@ -1632,7 +1636,7 @@ namespace SyriRel.Controls.Pages
                 }
                 else
                 {
-                    Invoke(new AddPageDelegate(AddIgnorePage));
+                    BeginInvoke(new AddPageDelegate(AddIgnorePage));
                 }
 
                 ignorePageReady = true;
@@ -1827,7 +1831,7 @@ namespace SyriRel.Controls.Pages
                 }
                 else
                 {
-                    Invoke(new AddPageDelegate(AddDefragPage));
+                    BeginInvoke(new AddPageDelegate(AddDefragPage));
                 }
 
                 defragPageReady = true;
@@ -2004,7 +2008,10 @@ namespace SyriRel.Controls.Pages
                         DrawScanningPage();
                         break;
                     case 2:
-                        DrawSelectFixItemsPage();
+                        if (Scanner.Instance.TotalErrors != 0)
+                            DrawSelectFixItemsPage();
+                        else
+                            DrawNoErrorsPage();
                         break;
                     case 3:
                         DrawFixingPage();

@@ -56,9 +56,7 @@ namespace SyriRel.Controls.Pages
         }
 
         /// <summary>
-        /// Holds the key of the section last drawn; the diagnostic page also writes
-        /// "auto_scheduling" here, so this value alone does not tell the scheduler and report pages
-        /// apart.
+        /// Holds the key of the section last drawn.
         /// </summary>
         private string currentSection = "";
         #region General Settings
@@ -201,20 +199,20 @@ namespace SyriRel.Controls.Pages
                     generalPanel.Controls.Add(gs);
                 }
                 // Here the flag is set before the panel is attached, while the other Prepare
-                // methods set it after; holding the lock keeps readers from seeing it in between
-                // either way.
+                // methods set it after attaching it or posting its attachment; holding the lock
+                // keeps readers from seeing it in between either way.
                 generalSettingsPageReady = true;
 
                 // Controls must be added on the thread that owns the page, so a call from any
-                // other thread is marshalled with Invoke; Invoke waits for that thread while this
-                // thread still holds the lock.
+                // other thread posts it with BeginInvoke, which does not wait for that thread
+                // while this thread holds the lock.
                 if (Store.MainThreadName == Thread.CurrentThread.Name)
                 {
                     AddGeneralSettingsPanel();
                 }
                 else
                 {
-                    this.Invoke(new AddPageDelegate(AddGeneralSettingsPanel));
+                    this.BeginInvoke(new AddPageDelegate(AddGeneralSettingsPanel));
                 }
             }
         }
@@ -357,15 +355,15 @@ namespace SyriRel.Controls.Pages
                 }
 
 
-                // The flag is set only after the panel is attached, so a failed Invoke leaves the
-                // page unmarked and a later call builds it again.
+                // The flag is set only after the panel is attached or its attachment posted, so a
+                // failed BeginInvoke leaves the page unmarked and a later call builds it again.
                 if (Store.MainThreadName == Thread.CurrentThread.Name)
                 {
                     AddSchedulerPanel();
                 }
                 else
                 {
-                    this.Invoke(new AddPageDelegate(AddSchedulerPanel));
+                    this.BeginInvoke(new AddPageDelegate(AddSchedulerPanel));
                 }
 
                 schedulerPageReady = true;
@@ -486,7 +484,7 @@ namespace SyriRel.Controls.Pages
                 }
                 else
                 {
-                    this.Invoke(new AddPageDelegate(AddReportPanel));
+                    this.BeginInvoke(new AddPageDelegate(AddReportPanel));
                 }
                 reportPageReady = true;
             }
@@ -513,8 +511,7 @@ namespace SyriRel.Controls.Pages
             }
 
             currentPanel = reportPanel;
-            // Records the same section key as the scheduler page, not "diagnosting_report".
-            currentSection = "auto_scheduling";
+            currentSection = "diagnosting_report";
 
 
         }
@@ -605,7 +602,7 @@ namespace SyriRel.Controls.Pages
                 }
                 else
                 {
-                    this.Invoke(new AddPageDelegate(AddUpdatePanel));
+                    this.BeginInvoke(new AddPageDelegate(AddUpdatePanel));
                 }
 
                 updatePageReady = true;

@@ -53,8 +53,8 @@ namespace SyriRel.Controls.Pages
 
         /// <summary>
         /// Builds the startup panel only once; later calls return as soon as startupPageReady is
-        /// set. When called off the main thread, Invoke blocks until the UI thread has added the
-        /// panel, and draw_page_lock is still held meanwhile.
+        /// set. When called off the main thread, adding the panel is posted to the UI thread, which
+        /// adds it once draw_page_lock is released.
         /// </summary>
         public void PrepareStartupPage()
         {
@@ -143,7 +143,7 @@ namespace SyriRel.Controls.Pages
                 }
                 else
                 {
-                    this.Invoke( new AddPageDelegate( AddStartupPage ) );
+                    this.BeginInvoke( new AddPageDelegate( AddStartupPage ) );
                 }
             }
         }
