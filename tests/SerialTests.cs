@@ -137,6 +137,11 @@ namespace SyriRel.Tests
                 Control[] q = new[] { "q1", "q2", "q3" }.Select(n => MainWindowTests.Page(form).Controls.Find(n, true).Single()).ToArray();
                 q[0].Text = "ABCDE12345XYZAB";
                 Assert.Equal(new[] { "ABCDE", "12345", "XYZAB" }, q.Select(c => c.Text));
+                // A paste replaces the selected characters.
+                Clipboard.SetText("ZA");
+                ((TextBox)q[2]).Select(2, 2);
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(q[2], new object[] { new KeyEventArgs(Keys.Control | Keys.V) });
+                Assert.Equal("XYZAB", q[2].Text);
                 typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(q[2], new object[] { new KeyEventArgs(Keys.Return) });
             });
             Assert.Contains("Serial Key ABCDE-12345-XYZAB is not valid.", seen);

@@ -51,7 +51,8 @@ namespace Desktop.Components.QueuedTextBox
                         GoNextEvent(this, new QueuedTextBoxEventArgs(QueuedTextBoxDirection.Forward, ""));
                 }
             }
-            else if (SelectionLength == 0 && Text.Length == MaxCharacters)
+            else if (SelectionLength == 0 && Text.Length == MaxCharacters &&
+                e.KeyCode != Keys.Delete && e.KeyCode != Keys.Home && e.KeyCode != Keys.End)
             {
                 e.SuppressKeyPress = true;
             }
@@ -60,10 +61,10 @@ namespace Desktop.Components.QueuedTextBox
             {
                 //First, check and remove invalid characters from pasted text.
                 var t = this.Text;
-                // The clipboard text is inserted at the caret before filtering. Example: "AB",
+                // The clipboard text replaces the selection, if any, before filtering. Example: "AB",
                 // caret 1, clipboard "12-345" gives "A12345B"; this box keeps "A1234" and "5B"
                 // goes to the next.
-                t = t.Substring(0, this.SelectionStart) + Clipboard.GetText() + t.Substring(this.SelectionStart);
+                t = t.Substring(0, this.SelectionStart) + Clipboard.GetText() + t.Substring(this.SelectionStart + this.SelectionLength);
 
                 var newText = "";
 
@@ -81,6 +82,8 @@ namespace Desktop.Components.QueuedTextBox
                     // GoNextEvent is not raised twice.
                     paste_done = true;
                     this.Text = newText.Substring(0, 5);
+                    // Text equal to the old one raises no TextChanged to clear the flag.
+                    paste_done = false;
 
                     if (GoNextEvent != null)
                         GoNextEvent(this, new QueuedTextBoxEventArgs(QueuedTextBoxDirection.Forward, newText.Substring(5)));
