@@ -136,8 +136,8 @@ namespace SyriRelControls
 						if (subKeys[i] == DefragmenterFileName || subKeys[i] == "NatiDefr")
 							++x;
 
-                    // New array size
-					if (subKeys.Length - x > 0)
+                    // Rewritten when an entry was removed, even if none is left
+					if (x > 0)
                     {
 						string[] newKeys = new string[subKeys.Length - x];
 						int blah = 0;
@@ -196,6 +196,7 @@ namespace SyriRelControls
                 if (key.GetValue("ErrorCode") == null)
                 {
                     SettingsManager.setStringOption("LastDefragDate", "Never");
+                    key.Close();
                     return;
                 }
 
@@ -211,6 +212,8 @@ namespace SyriRelControls
                     // Cancel defragmentation
                     CancelDefrag();
                 }
+
+                key.Close();
             }
         }
     }

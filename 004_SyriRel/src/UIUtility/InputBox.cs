@@ -52,6 +52,8 @@ namespace UIUtility
 
             DialogResult dialogResult = form.ShowDialog();
             value = textBox.Text;
+            form.Icon.Dispose();
+            form.Dispose();
 			// An empty entry returns DialogResult.No even after Cancel, so callers should check
 			// for No as well as OK.
 			if (value == "")

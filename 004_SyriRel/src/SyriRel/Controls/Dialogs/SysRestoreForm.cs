@@ -82,6 +82,7 @@ namespace SyriRel.Controls.Dialogs
             tt.Interval = 500;
             tt.Tick += new EventHandler(tt_Tick);
             tt.Enabled = true;
+            this.FormClosed += delegate { tt.Dispose(); };
         }
 
         private void tt_Tick(object sender, EventArgs e)

@@ -106,7 +106,8 @@ namespace SyriRel.Controls.Pages
             string title = Scanner.Instance.Analyzers[analyzerIndexBySectionIndex[sectionIndex]].Name;
             Pen p = new Pen(Color.FromArgb(231, 103, 0), 1);
           
-            whereToDraw.DrawString(title, new Font("Tahoma", 12, FontStyle.Bold, GraphicsUnit.Pixel), p.Brush, topleft.X + 50, topleft.Y + 2);
+            using (Font bold = new Font("Tahoma", 12, FontStyle.Bold, GraphicsUnit.Pixel))
+                whereToDraw.DrawString(title, bold, p.Brush, topleft.X + 50, topleft.Y + 2);
 
             if (!view.IsExpanded(sectionIndex))
                 whereToDraw.DrawImage(SyriRelControls.Resources.exp, topleft.X + 8, topleft.Y);
@@ -129,6 +130,9 @@ namespace SyriRel.Controls.Pages
             Font font = new Font("Tahoma", 12, FontStyle.Bold | FontStyle.Underline, GraphicsUnit.Pixel);
 
             whereToDraw.DrawString("ignore", font, pen.Brush, topleft.X + 434, topleft.Y + 1);
+            p.Dispose();
+            pen.Dispose();
+            font.Dispose();
         }
 
         public int ItemsInSection(FastListView view, int sectionIndex)
@@ -159,12 +163,16 @@ namespace SyriRel.Controls.Pages
             else
                 whereToDraw.DrawImage(SyriRelControls.Resources.checkbox_empty, topleft.X + 32, topleft.Y + 2);
 
-            whereToDraw.DrawString(displayString, new Font("Tahoma", 12, GraphicsUnit.Pixel), p.Brush, topleft.X + 50, topleft.Y + 2);
+            using (Font regular = new Font("Tahoma", 12, GraphicsUnit.Pixel))
+                whereToDraw.DrawString(displayString, regular, p.Brush, topleft.X + 50, topleft.Y + 2);
 
             Pen pen = new Pen(Color.Blue, 1);
             Font font = new Font("Tahoma", 12, FontStyle.Bold | FontStyle.Underline, GraphicsUnit.Pixel);
 
             whereToDraw.DrawString("ignore", font, pen.Brush, topleft.X + 434, topleft.Y + 1);
+            p.Dispose();
+            pen.Dispose();
+            font.Dispose();
         }
 
         /// <summary>

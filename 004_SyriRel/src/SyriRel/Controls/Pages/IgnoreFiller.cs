@@ -53,6 +53,7 @@ namespace SyriRel.Controls.Pages
                             ds.Rows.Add(dr);
                         }
                     }
+                    rsSettings.Close();
                 }
             }
         }

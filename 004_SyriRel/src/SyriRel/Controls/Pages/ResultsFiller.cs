@@ -44,6 +44,7 @@ namespace SyriRel.Controls.Pages
                 {
                     LogManager.Log(Modules.ERRORS, ex);
                 }
+                if (rk != null) rk.Close();
 
                 row[1] = found.ToString();
                 row[2] = fixeed.ToString();
@@ -81,10 +82,12 @@ namespace SyriRel.Controls.Pages
 
                 rk.SetValue("Found", found);
                 rk.SetValue("Fixed", fixeed);
+                rk.Close();
             }
             RegistryKey rs = RegistryUtil.GetWritableKey("HKLM\\SOFTWARE\\SyriRel\\Results");
             // Written after all counts so that the date is set only once the loop finishes.
             rs.SetValue("Date", DateTime.Today.ToString());
+            rs.Close();
         }
 
         /// <summary>
@@ -98,12 +101,13 @@ namespace SyriRel.Controls.Pages
                 int found = 0;
                 for (int i = 0; i < Scanner.Instance.Analyzers.Count; i++)
                 {
-                    RegistryKey rk = RegistryUtil.GetWritableKey("HKLM\\SOFTWARE\\SyriRel\\Results\\" + i.ToString());
-                    found += int.Parse(rk.GetValue("Found").ToString());
+                    using (RegistryKey rk = RegistryUtil.GetWritableKey("HKLM\\SOFTWARE\\SyriRel\\Results\\" + i.ToString()))
+                        found += int.Parse(rk.GetValue("Found").ToString());
                 }
 
-                RegistryKey rs = RegistryUtil.GetWritableKey("HKLM\\SOFTWARE\\SyriRel\\Results");
-                string xx = rs.GetValue("Date").ToString();
+                string xx;
+                using (RegistryKey rs = RegistryUtil.GetWritableKey("HKLM\\SOFTWARE\\SyriRel\\Results"))
+                    xx = rs.GetValue("Date").ToString();
                 DateTime dt = DateTime.Parse(xx);
 
                 return "The last scan performed on " + dt.ToShortDateString() + " found " + found.ToString() + " errors.";
