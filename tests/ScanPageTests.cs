@@ -161,13 +161,13 @@ namespace SyriRel.Tests
                 Assert.Contains("GOOD", Texts(Shown(f)));
                 MessageDispatcher.SendMessage("go_fining", null);
                 Until(() => Shown(f).Controls["gcResults"] != null);
-                for (int i = 0; i < 101; i++) Registry.SetValue(EngineTests.Fw, "v2.10|App=" + EngineTests.Gone + i + "|", "");
+                for (int i = 0; i < 101; i++) Registry.SetValue(EngineTests.Fw, "{srmany" + i + "}", "v2.10|App=" + EngineTests.Gone + i + "|");
                 MessageDispatcher.SendMessage("scan", null);
                 Click(Scan(f).Controls["btnNext"]);
                 Assert.Contains("MODERATE", Texts(Shown(f)));
             });
             using (RegistryKey k = RegistryUtil.GetWritableKey(EngineTests.Fw))
-                foreach (string v in k.GetValueNames().Where(v => v.Contains(EngineTests.Gone) && !v.Contains(EngineTests.Gone + "|"))) k.DeleteValue(v);
+                foreach (string v in k.GetValueNames().Where(v => v.StartsWith("{srmany"))) k.DeleteValue(v);
         }
 
         [Fact]

@@ -290,7 +290,7 @@ namespace SyriRel.RegScanner.Analyzers
                 LogManager.Log(ScanLogModuleName, "   ");
                 // The finding is recorded only while its key can still be opened, which drops
                 // entries whose key has vanished since the scan read it.
-                using (RegistryKey k = RegistryUtil.GetKey(key))
+                RegistryKey k = RegistryUtil.GetKey(key);
                 if (k != null)
                 {
                     AnalyserOutcome res = new ValueOutcome();
@@ -325,7 +325,7 @@ namespace SyriRel.RegScanner.Analyzers
 
                 // A key that cannot be opened yields no finding and no log entry, because logging
                 // happens only inside this branch.
-                using (RegistryKey k = RegistryUtil.GetKey(key))
+                RegistryKey k = RegistryUtil.GetKey(key);
                 if (k != null)
                 {
                     LogManager.Log(ScanLogModuleName, "   ");
@@ -372,7 +372,7 @@ namespace SyriRel.RegScanner.Analyzers
                 LogManager.Log(ScanLogModuleName, "v:   " + value);
                 LogManager.Log(ScanLogModuleName, "d:   " + description);
                 LogManager.Log(ScanLogModuleName, "   ");
-                using (RegistryKey k = RegistryUtil.GetKey(key))
+                RegistryKey k = RegistryUtil.GetKey(key);
                 if (k != null)
                 {
                     AnalyserOutcome res = new MRUOutcome();
