@@ -244,7 +244,7 @@ namespace FastListViewLib
             Recalculate();
         }
 
-        public void InpandSection(int sectionIndex)
+        public void CollapseSection(int sectionIndex)
         {
             isExpanded[sectionIndex] = false;
 
@@ -328,12 +328,12 @@ namespace FastListViewLib
 
             // For example 1000 pixels of content in a 400 pixel control gives Maximum 605; the
             // extra 5 leaves a little space under the last row.
-            int controlHeight = totalHeight - Height + 5;
+            int hiddenHeight = totalHeight - Height + 5;
 
-            if (controlHeight > 0)
+            if (hiddenHeight > 0)
             {
                 scrollBar.Show();
-                scrollBar.Maximum = controlHeight;
+                scrollBar.Maximum = hiddenHeight;
             }
             else
             {
