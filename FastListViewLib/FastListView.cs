@@ -31,8 +31,7 @@ namespace FastListViewLib
         {
             // Wheel delta is usually 120 per notch, so one notch scrolls 12 pixels; the sign is
             // flipped so rolling away from the user moves content up.
-            int value = -e.Delta / 10;
-            int newValue = value + scrollBar.Value;
+            int newValue = -e.Delta / 10 + scrollBar.Value;
 
             // Value must stay within 0..Maximum or setting it throws, so the new position is
             // clamped to that range.
