@@ -26,7 +26,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
             foreach (string key in apppathkey.GetSubKeyNames())
             {
                 count++;
-                if (count % 10 == 0)
+                if (count % pause == 0)
                     Current = apppathkey.ToString() + key;
                 try
                 {

@@ -241,7 +241,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                             if (isID(clsid))
                             {
                                 count++;
-                                if (count % 10 == 0)
+                                if (count % pause == 0)
                                     Current = hkcr_entry.Name;
 
                                 if (clsids.OpenSubKey(clsid) == null)
@@ -276,7 +276,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                     {
                         RegistryKey cls = clsids.OpenSubKey(handle);
                         count++;
-                        if (count % 10 == 0)
+                        if (count % pause == 0)
                             Current = cls.Name;
 
                         if (!CheckInProcServer(cls))
@@ -295,7 +295,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                     {
                         RegistryKey inter = interfaces.OpenSubKey(index).OpenSubKey("TypeLib");
                         count++;
-                        if (count % 10 == 0) Current = inter.Name;
+                        if (count % pause == 0) Current = inter.Name;
                     }
                     catch (Exception)
                     {

@@ -46,7 +46,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                                 if (image.Contains(" "))
                                     image = image.Substring(0, image.IndexOf(" "));
                                 count++;
-                                if (count % 10 == 0)
+                                if (count % pause == 0)
                                     Current = image;
                                 if (image.EndsWith(".sys") || image.EndsWith(".exe"))
                                 {

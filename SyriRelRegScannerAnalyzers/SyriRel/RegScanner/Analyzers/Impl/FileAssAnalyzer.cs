@@ -58,7 +58,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                             count++;
                             // If op is null here, ToString throws on the tenth entry and the
                             // extension is logged and skipped.
-                            if (count % 10 == 0)
+                            if (count % pause == 0)
                                 Current = op.ToString();
                             if (op != null)
                             {

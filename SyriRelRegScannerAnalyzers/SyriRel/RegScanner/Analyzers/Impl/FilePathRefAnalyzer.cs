@@ -70,7 +70,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                 {
                     RegistryKey item = queue.Dequeue();
                     count++;
-                    if (count % 10 == 0)
+                    if (count % pause == 0)
                         Current = item.ToString();
                     try
                     {

@@ -22,7 +22,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl {
 			foreach (String font in registryKey.GetValueNames()){
                 try {
                     performance++;
-					if (performance % 10 == 0)//refresh every 10 items
+					if (performance % pause == 0)//refresh every 10 items
 						this.Current = registryKey.ToString() + font;
 
 					String systemDir = System.Environment.SystemDirectory;

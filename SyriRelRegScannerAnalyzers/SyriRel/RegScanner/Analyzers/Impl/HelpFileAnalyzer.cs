@@ -32,7 +32,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl {
                         performance++;
                         // Progress text is updated only on every tenth value to keep the display
                         // from being refreshed for each entry.
-                        if (performance % 10 == 0) //refresh every 10 items
+                        if (performance % pause == 0) //refresh every 10 items
                             this.Current = helpKey.ToString() + hid;
 
                         String path = (String)helpKey.GetValue(hid);

@@ -24,7 +24,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl {
 			foreach (String sub in startMenuKey.GetSubKeyNames()) {
                 try {
                     performance++;
-                    if (performance % 10 == 0)//refresh every 10 items
+                    if (performance % pause == 0)//refresh every 10 items
                         this.Current = startMenuKey.ToString() + sub;
 
 					String startMenu = Environment.GetFolderPath(Environment.SpecialFolder.Programs);

@@ -22,7 +22,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl {
 			foreach (String sub in uninstallKey.GetSubKeyNames()) {
 			    try {
                     performance++;
-                    if (performance % 10 == 0)//refresh every 10 items
+                    if (performance % pause == 0)//refresh every 10 items
                         this.Current = uninstallKey.ToString();
 
 				    // Each subkey is one installed program; the whole subkey is reported so a fix
