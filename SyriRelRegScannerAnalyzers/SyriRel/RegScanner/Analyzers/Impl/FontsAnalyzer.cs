@@ -14,15 +14,15 @@ namespace SyriRel.RegScanner.Analyzers.Impl {
 
 		public override void routine() {
 		    LogManager.Log(Modules.SCAN_FONTS, " > routine");
-			int performance = 0;
+			int count = 0;
 
 			// The key is read outside any try, so a failure to open it ends the routine without
 			// the closing log line.
 			Microsoft.Win32.RegistryKey registryKey = RegistryUtil.GetKey(@"HKLM\SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts");
 			foreach (String font in registryKey.GetValueNames()){
                 try {
-                    performance++;
-					if (performance % pause == 0)//refresh every 10 items
+                    count++;
+					if (count % pause == 0)//refresh every 10 items
 						this.Current = registryKey.ToString() + font;
 
 					String systemDir = System.Environment.SystemDirectory;

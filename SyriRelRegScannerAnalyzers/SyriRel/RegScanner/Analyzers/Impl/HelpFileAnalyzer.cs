@@ -18,7 +18,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl {
 		public override void routine() {
 			LogManager.Log(Modules.SCAN_HELP, " > routine");
 			
-			int performance = 0;
+			int count = 0;
 			
 			try {
 			    
@@ -29,10 +29,10 @@ namespace SyriRel.RegScanner.Analyzers.Impl {
                     // A bad value is logged and skipped so one unreadable entry does not end the
                     // scan.
                     try {
-                        performance++;
+                        count++;
                         // Progress text is updated only on every tenth value to keep the display
                         // from being refreshed for each entry.
-                        if (performance % pause == 0) //refresh every 10 items
+                        if (count % pause == 0) //refresh every 10 items
                             this.Current = helpKey.ToString() + hid;
 
                         String path = (String)helpKey.GetValue(hid);

@@ -15,7 +15,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl {
 
 		public override void routine() {
 			LogManager.Log(Modules.SCAN_START_MENU, " > routine");
-		    	int performance = 0;
+		    	int count = 0;
 
 			RegistryKey startMenuKey = RegistryUtil.GetKey(@"HKCU\SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\MenuOrder\Start Menu\Programs");
 
@@ -23,8 +23,8 @@ namespace SyriRel.RegScanner.Analyzers.Impl {
 			if (startMenuKey!=null)
 			foreach (String sub in startMenuKey.GetSubKeyNames()) {
                 try {
-                    performance++;
-                    if (performance % pause == 0)//refresh every 10 items
+                    count++;
+                    if (count % pause == 0)//refresh every 10 items
                         this.Current = startMenuKey.ToString() + sub;
 
 					String startMenu = Environment.GetFolderPath(Environment.SpecialFolder.Programs);

@@ -15,14 +15,14 @@ namespace SyriRel.RegScanner.Analyzers.Impl {
 		public override void routine() {
 			LogManager.Log(Modules.SCAN_UNINISTALL, " > routine");
 			
-			int performance = 0;
+			int count = 0;
 
 			// Opening this key is not guarded, so a failure here propagates to the caller.
 			RegistryKey uninstallKey = RegistryUtil.GetKey(@"HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
 			foreach (String sub in uninstallKey.GetSubKeyNames()) {
 			    try {
-                    performance++;
-                    if (performance % pause == 0)//refresh every 10 items
+                    count++;
+                    if (count % pause == 0)//refresh every 10 items
                         this.Current = uninstallKey.ToString();
 
 				    // Each subkey is one installed program; the whole subkey is reported so a fix
