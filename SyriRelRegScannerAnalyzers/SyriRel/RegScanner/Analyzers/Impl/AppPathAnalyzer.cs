@@ -35,10 +35,9 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                     // Entries without a default value are not checked.
                     if (pat != null)
                     {
-                        String actpat = pat;
                         // The value is checked as stored (fileExists takes a quoted path and drops
                         // arguments), so one with environment variables may be reported as missing.
-                        if (!FileUtil.fileExists(actpat))
+                        if (!FileUtil.fileExists(pat))
                         {
                             AddKeyError(item.Name,"Referenced file doesn't exist:");
                         }

@@ -52,8 +52,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
             string accepts = "~?*<>|:\"/;";
             foreach (char c in accepts)
             {
-                string s2 = new string(c, 1);
-                if (s.Contains(s2)) return false;
+                if (s.Contains(new string(c, 1))) return false;
             }
             return true;
         }
@@ -145,8 +144,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
             string[] entry = { "HKLM", "HKU"};
             foreach (string parent in entry)
             {
-                RegistryKey root = RegistryUtil.GetKey(parent);
-                process(root);
+                process(RegistryUtil.GetKey(parent));
             }
             LogManager.Log(Modules.SCAN_FILE_PATH, " < routine");
         }

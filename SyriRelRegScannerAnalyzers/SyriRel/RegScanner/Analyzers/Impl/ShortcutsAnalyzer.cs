@@ -66,12 +66,10 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                                 try
                                 {
                                     WshShell shell = new WshShellClass();
-                                    String _shortcutFile = f;
 
-                                    IWshShortcut link = (IWshShortcut)shell.CreateShortcut(_shortcutFile);
-                                    DriveInfo[] DI = DriveInfo.GetDrives();
+                                    IWshShortcut link = (IWshShortcut)shell.CreateShortcut(f);
                                     bool linkEqualFixed = false;
-                                    foreach (DriveInfo di in DI)
+                                    foreach (DriveInfo di in DriveInfo.GetDrives())
                                     {
                                         // Targets on removable, network or unmapped drives are never
                                         // reported, since an empty or non-fixed target leaves

@@ -22,8 +22,7 @@ namespace SyriRel.RegScanner.Analyzers.Outcomes
                 using (RegistryKey key = RegistryUtil.GetWritableKey(Key))
                 if (key != null)
                 {
-                    object o = key.GetValue(Value);
-                    if (o != null)
+                    if (key.GetValue(Value) != null)
                     {
                         key.DeleteValue(Value);
                     }
