@@ -49,8 +49,8 @@ namespace SyriRel.RegScanner.Analyzers.Impl
             if (s.Length < 5) return false;
             if (s.Substring(1, 2) != ":\\") return false;
             s = s.Substring(3);
-            string accepts = "~?*<>|:\"/;";
-            foreach (char c in accepts)
+            string forbidden = "~?*<>|:\"/;";
+            foreach (char c in forbidden)
             {
                 if (s.Contains(new string(c, 1))) return false;
             }
