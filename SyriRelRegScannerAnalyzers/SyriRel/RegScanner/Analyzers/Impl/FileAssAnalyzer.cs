@@ -45,16 +45,16 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                     // Only extension keys such as ".txt" are checked.
                     if (key[0] != '.') continue;
                     bool error = false;
-                    string file = (string)extentions.OpenSubKey(key).GetValue("");
-                    if (file != null && file != "")
+                    string progId = (string)extentions.OpenSubKey(key).GetValue("");
+                    if (progId != null && progId != "")
                     {
                         try
                         {
-                            if (IsBlocked(file)) continue;
+                            if (IsBlocked(progId)) continue;
                             // Extensions pointing to a ProgID that HKCR does not hold are skipped,
                             // not reported.
-                            if (extentions.OpenSubKey(file) == null) continue;
-                            RegistryKey op = RegistryUtil.GetKey("HKCR\\" + file + "\\shell\\open\\command");
+                            if (extentions.OpenSubKey(progId) == null) continue;
+                            RegistryKey op = RegistryUtil.GetKey("HKCR\\" + progId + "\\shell\\open\\command");
                             count++;
                             // If op is null here, ToString throws on the tenth entry and the
                             // extension is logged and skipped.
