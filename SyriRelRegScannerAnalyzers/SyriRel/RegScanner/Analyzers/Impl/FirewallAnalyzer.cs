@@ -42,26 +42,26 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                     {
                         // The value name only identifies the rule; its data is split on '|' into
                         // fields such as "App=C:\x.exe".
-                        string[] s = ((string)k.GetValue(value)).Split('|');
-                        foreach (string ss in s)
+                        string[] fields = ((string)k.GetValue(value)).Split('|');
+                        foreach (string field in fields)
                         {
-                            if (ss.Split('=')[0] == "App")
+                            if (field.Split('=')[0] == "App")
                             {
                                 count++;
                                 // count runs across every rule in the key, so progress moves on
                                 // every tenth App field.
                                 if (count % pause == 0)
                                 {
-                                    Current = ss;
+                                    Current = field;
                                 }
-                                string[] path = ss.Split('=');
+                                string[] parts = field.Split('=');
                                 // An App field with no '=' is treated like a missing program.
-                                if (path.Length < 2)
+                                if (parts.Length < 2)
                                 {
                                     AddValueError(k.Name, value, "Application not exists");
                                     continue;
                                 }
-                                else if (!FileExists(Environment.ExpandEnvironmentVariables(path[1])))
+                                else if (!FileExists(Environment.ExpandEnvironmentVariables(parts[1])))
                                 {
                                     AddValueError(k.Name, value, "Application not exists");
                                     continue;
