@@ -21,34 +21,34 @@ namespace SyriRel.RegScanner.Analyzers.Impl
             int count = 0;
             try
             {
-            foreach (string roots in root.GetSubKeyNames())
+            foreach (string name in root.GetSubKeyNames())
             {
                 try
                 {
-                    using (RegistryKey tmp = root.OpenSubKey(roots))
-                    if (tmp != null)
+                    using (RegistryKey list = root.OpenSubKey(name))
+                    if (list != null)
                     {
                         count++;
                         if (count % pause == 0)
                         {
-                            Current = tmp.Name;
+                            Current = list.Name;
                         }
                         // MRUList holds one letter per entry, each naming a value; for example
                         // "cab" means the values c, a and b.
-                        string mru = (string)tmp.GetValue(@"MRUList");
-                        string mruz = "";
+                        string mru = (string)list.GetValue(@"MRUList");
+                        string missing = "";
                         // A subkey without MRUList gives a null here; the catch logs it and moves
                         // on to the next subkey.
                         for (int j = 0; j < mru.Length; j++)
                         {
-                            string tmpc = (string)tmp.GetValue(mru[j].ToString());
-                            // For example, if only a and b are missing, mruz is "ab" and a single
+                            string target = (string)list.GetValue(mru[j].ToString());
+                            // For example, if only a and b are missing, missing is "ab" and a single
                             // finding covers both letters.
-                            if (!FileExists(tmpc)) mruz += mru[j].ToString();
+                            if (!FileExists(target)) missing += mru[j].ToString();
                         }
-                        if (mruz != "")
+                        if (missing != "")
                         {
-                            AddMRUError(tmp.Name, mruz, "History record links nowhere");
+                            AddMRUError(list.Name, missing, "History record links nowhere");
                         }
                     }
                 }
