@@ -25,7 +25,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
         {
             LogManager.Log(Modules.SCAN_EMPTY_KEYS, " > process");
             
-                bool b = true;
+                bool empty = true;
                 try
                 {
                     // count is a field reset in routine(), shared across recursive calls so
@@ -45,37 +45,37 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                             // Every subkey is visited, so empty keys after a non-empty sibling are
                             // reported too.
                             using (RegistryKey sub = k.OpenSubKey(key))
-                                b = process(sub) && b;
+                                empty = process(sub) && empty;
                         }
 
                         // A key with subkeys whose subtrees are all empty is reported together
                         // with those subkeys, which AddKeyError also reaches through its own
                         // recursion, so duplicates are possible.
-                        if (b && (vals.Length == 0))
+                        if (empty && (vals.Length == 0))
                         {
                             AddKeyError(k.Name, "Empty Key");
                         }
                         else
                         {
-                            b = false;
+                            empty = false;
                         }
                     }
                     catch (Exception ex)
                     {
                         // A key that cannot be read is not known to be empty.
-                        b = false;
+                        empty = false;
                         LogManager.Log(Modules.SCAN_EMPTY_KEYS, ex);
                     }
                 }
                 catch (Exception ex)
                 {
-                    b = false;
+                    empty = false;
                     LogManager.Log(Modules.SCAN_EMPTY_KEYS, ex);
                 }
                                     
             LogManager.Log(Modules.SCAN_EMPTY_KEYS, " < process()");
 
-            return b;
+            return empty;
         }
 
         int count;
