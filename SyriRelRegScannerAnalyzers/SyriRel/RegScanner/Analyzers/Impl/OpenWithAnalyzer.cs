@@ -48,9 +48,9 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                         using (Microsoft.Win32.RegistryKey k2 = k.OpenSubKey("OpenWithList"))
                         if (k2 != null)
                         {
-                            foreach (string b in k2.GetSubKeyNames())
+                            foreach (string program in k2.GetSubKeyNames())
                             {
-                                string keky = @"%PATH%\" + b;
+                                string keky = @"%PATH%\" + program;
                                 // A PATH entry with a trailing backslash still works, since the
                                 // doubled separator resolves to the same file.
                                 string[] paths = Environment.GetEnvironmentVariable("PATH").Split(';');
@@ -59,14 +59,14 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                                 {
                                     Current = keky;
                                 }
-                                if (!FileExists(b))
+                                if (!FileExists(program))
                                 {
-                                    if (exes.Contains(b.ToLower()))
+                                    if (exes.Contains(program.ToLower()))
                                         continue;
                                     bool dontDoit = false;
                                     foreach (string path in paths)
                                     {
-                                        if (FileExists(path + @"\" + b))
+                                        if (FileExists(path + @"\" + program))
                                         {
                                             dontDoit = true;
                                         }
@@ -75,7 +75,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                                         continue;
                                     // Reports the whole subkey, so AddKeyError also reports its
                                     // values and child keys.
-                                    AddKeyError(k2.OpenSubKey(b).Name, "Application not exists");
+                                    AddKeyError(k2.OpenSubKey(program).Name, "Application not exists");
                                 }
                             }
                         }
