@@ -32,31 +32,31 @@ namespace SyriRel.RegScanner.Analyzers.Impl
             int count = 0;
             try
             {
-                Queue<string> d = new Queue<string>();
-                d.Enqueue(p);
+                Queue<string> folders = new Queue<string>();
+                folders.Enqueue(p);
 
-                while (d.Count > 0)
+                while (folders.Count > 0)
                 {
-                    string c = d.Dequeue();
+                    string folder = folders.Dequeue();
                     // IsBlocked is checked on folders only, never on individual .lnk files.
-                    if (!IsBlocked(c))
+                    if (!IsBlocked(folder))
                     {
                         count++;
                         if (count % pause == 0)
                         {
-                            Current = c;
+                            Current = folder;
                         }
                         try
                         {
                             // Reading subfolders and files inside one try means a folder that
                             // denies access is logged and skipped, while the walk goes on with the
                             // rest of the queue.
-                            string[] adirs = Directory.GetDirectories(c);
-                            string[] adirfiles = Directory.GetFiles(c, "*.lnk");
+                            string[] adirs = Directory.GetDirectories(folder);
+                            string[] adirfiles = Directory.GetFiles(folder, "*.lnk");
 
                             foreach (string dir in adirs)
                             {
-                                d.Enqueue(dir);
+                                folders.Enqueue(dir);
                             }
 
                             foreach (string f in adirfiles)
