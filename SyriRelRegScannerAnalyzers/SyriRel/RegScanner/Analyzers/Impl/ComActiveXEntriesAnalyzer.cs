@@ -270,11 +270,11 @@ namespace SyriRel.RegScanner.Analyzers.Impl
 
                 // The second pass checks every registered class, whether or not any ProgID refers
                 // to it.
-                foreach (string handle in clsids.GetSubKeyNames())
+                foreach (string clsid in clsids.GetSubKeyNames())
                 {
                     try
                     {
-                        RegistryKey cls = clsids.OpenSubKey(handle);
+                        RegistryKey cls = clsids.OpenSubKey(clsid);
                         count++;
                         if (count % pause == 0)
                             Current = cls.Name;
