@@ -51,15 +51,15 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                             // Reading subfolders and files inside one try means a folder that
                             // denies access is logged and skipped, while the walk goes on with the
                             // rest of the queue.
-                            string[] adirs = Directory.GetDirectories(folder);
-                            string[] adirfiles = Directory.GetFiles(folder, "*.lnk");
+                            string[] subfolders = Directory.GetDirectories(folder);
+                            string[] shortcuts = Directory.GetFiles(folder, "*.lnk");
 
-                            foreach (string dir in adirs)
+                            foreach (string dir in subfolders)
                             {
                                 folders.Enqueue(dir);
                             }
 
-                            foreach (string f in adirfiles)
+                            foreach (string f in shortcuts)
                             {
                                 // One shortcut that cannot be read is logged and the rest of
                                 // the folder is still checked.
