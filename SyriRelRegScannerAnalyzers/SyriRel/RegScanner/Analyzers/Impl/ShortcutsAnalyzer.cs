@@ -32,46 +32,44 @@ namespace SyriRel.RegScanner.Analyzers.Impl
             int count = 0;
             try
             {
-                Queue<string> d = new Queue<string>();
-                d.Enqueue(p);
+                Queue<string> folders = new Queue<string>();
+                folders.Enqueue(p);
 
-                while (d.Count > 0)
+                while (folders.Count > 0)
                 {
-                    string c = d.Dequeue();
+                    string folder = folders.Dequeue();
                     // IsBlocked is checked on folders only, never on individual .lnk files.
-                    if (!IsBlocked(c))
+                    if (!IsBlocked(folder))
                     {
                         count++;
                         if (count % pause == 0)
                         {
-                            Current = c;
+                            Current = folder;
                         }
                         try
                         {
                             // Reading subfolders and files inside one try means a folder that
                             // denies access is logged and skipped, while the walk goes on with the
                             // rest of the queue.
-                            string[] adirs = Directory.GetDirectories(c);
-                            string[] adirfiles = Directory.GetFiles(c, "*.lnk");
+                            string[] subfolders = Directory.GetDirectories(folder);
+                            string[] shortcuts = Directory.GetFiles(folder, "*.lnk");
 
-                            foreach (string dir in adirs)
+                            foreach (string dir in subfolders)
                             {
-                                d.Enqueue(dir);
+                                folders.Enqueue(dir);
                             }
 
-                            foreach (string f in adirfiles)
+                            foreach (string f in shortcuts)
                             {
                                 // One shortcut that cannot be read is logged and the rest of
                                 // the folder is still checked.
                                 try
                                 {
                                     WshShell shell = new WshShellClass();
-                                    String _shortcutFile = f;
 
-                                    IWshShortcut link = (IWshShortcut)shell.CreateShortcut(_shortcutFile);
-                                    DriveInfo[] DI = DriveInfo.GetDrives();
+                                    IWshShortcut link = (IWshShortcut)shell.CreateShortcut(f);
                                     bool linkEqualFixed = false;
-                                    foreach (DriveInfo di in DI)
+                                    foreach (DriveInfo di in DriveInfo.GetDrives())
                                     {
                                         // Targets on removable, network or unmapped drives are never
                                         // reported, since an empty or non-fixed target leaves

@@ -26,7 +26,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
             foreach (string key in apppathkey.GetSubKeyNames())
             {
                 count++;
-                if (count % 10 == 0)
+                if (count % pause == 0)
                     Current = apppathkey.ToString() + key;
                 try
                 {
@@ -35,10 +35,9 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                     // Entries without a default value are not checked.
                     if (pat != null)
                     {
-                        String actpat = pat;
                         // The value is checked as stored (fileExists takes a quoted path and drops
                         // arguments), so one with environment variables may be reported as missing.
-                        if (!FileUtil.fileExists(actpat))
+                        if (!FileUtil.fileExists(pat))
                         {
                             AddKeyError(item.Name,"Referenced file doesn't exist:");
                         }

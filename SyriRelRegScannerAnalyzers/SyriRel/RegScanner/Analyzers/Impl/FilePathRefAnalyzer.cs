@@ -49,11 +49,10 @@ namespace SyriRel.RegScanner.Analyzers.Impl
             if (s.Length < 5) return false;
             if (s.Substring(1, 2) != ":\\") return false;
             s = s.Substring(3);
-            string accepts = "~?*<>|:\"/;";
-            foreach (char c in accepts)
+            string forbidden = "~?*<>|:\"/;";
+            foreach (char c in forbidden)
             {
-                string s2 = new string(c, 1);
-                if (s.Contains(s2)) return false;
+                if (s.Contains(new string(c, 1))) return false;
             }
             return true;
         }
@@ -70,7 +69,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
                 {
                     RegistryKey item = queue.Dequeue();
                     count++;
-                    if (count % 10 == 0)
+                    if (count % pause == 0)
                         Current = item.ToString();
                     try
                     {
@@ -145,8 +144,7 @@ namespace SyriRel.RegScanner.Analyzers.Impl
             string[] entry = { "HKLM", "HKU"};
             foreach (string parent in entry)
             {
-                RegistryKey root = RegistryUtil.GetKey(parent);
-                process(root);
+                process(RegistryUtil.GetKey(parent));
             }
             LogManager.Log(Modules.SCAN_FILE_PATH, " < routine");
         }
