@@ -234,12 +234,12 @@ namespace SyriRel
         /// </summary>
         private void dialogTimer_Tick(object sender, EventArgs e)
         {
-            string message = "";
             string caption = "";
-            if (DialogThread.NeedsShown(ref message, ref caption))
+            string message = "";
+            if (DialogThread.NeedsShown(ref caption, ref message))
             {
                 YNCheckedDialog dialog = new YNCheckedDialog();
-                DialogResult dialogResult = dialog.show(message, caption);
+                DialogResult dialogResult = dialog.show(caption, message);
                 DialogThread.Close(dialogResult, dialog.ShowAgain);
             }
         }
