@@ -20,21 +20,21 @@ namespace SyriRel.Controls
         /// <summary>
         /// A new request overwrites any unclaimed one and clears the previous answer.
         /// </summary>
-        public static void Show(string A, string B)
+        public static void Show(string caption, string message)
         {
         	lock (showObj)
         	{
         		needs_show = true;
         		is_closed = false;
-        		title = A;
-        		text = B;
+        		title = caption;
+        		text = message;
         	}
         }
 
         /// <summary>
         /// Clears the flag, so each request is handed out once.
         /// </summary>
-        public static bool NeedsShown(ref string A, ref string B)
+        public static bool NeedsShown(ref string caption, ref string message)
         {
         	lock (showObj)
         	{
@@ -42,8 +42,8 @@ namespace SyriRel.Controls
 	            {
 	                needs_show = false;
 	                is_closed = false;
-	                B = text;
-	                A = title;
+	                message = text;
+	                caption = title;
 	                return true;
 	            }
 	            return false;
