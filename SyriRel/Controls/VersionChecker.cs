@@ -120,9 +120,9 @@ namespace SyriRel.Controls
         }
 
          
-        public static void check(bool s)
+        public static void check(bool atStartup)
         {
-            startup = s;
+            startup = atStartup;
             System.Threading.Thread th = new System.Threading.Thread(checkRoutine);
 
             th.Start();
@@ -178,12 +178,12 @@ namespace SyriRel.Controls
                 {
                     DialogThread.Show(header, text);
                     DialogResult dr = DialogResult.OK;
-                    bool cancel = false;
-                    while (!DialogThread.IsClosed(ref dr, ref cancel))
+                    bool showAgain = false;
+                    while (!DialogThread.IsClosed(ref dr, ref showAgain))
                     {
                         System.Threading.Thread.Sleep(100);
                     }
-                    if (!cancel)
+                    if (!showAgain)
                     {
                         try
                         {
@@ -199,10 +199,10 @@ namespace SyriRel.Controls
                 }
                 else
                 {
-                    bool cancel = false;
+                    bool showAgain = false;
                     DialogThread.Show(header,(text));
                     DialogResult dr = DialogResult.OK;
-                    while (!DialogThread.IsClosed(ref dr, ref cancel))
+                    while (!DialogThread.IsClosed(ref dr, ref showAgain))
                     {
                         System.Threading.Thread.Sleep(100);
                     }
@@ -300,14 +300,14 @@ namespace SyriRel.Controls
             {
                 if (SettingsManager.getBoolOption("prompt_update"))
                 {
-                    bool cancel = false;
+                    bool showAgain = false;
                     DialogThread.Show(first.header, first.text);
                     DialogResult dr = DialogResult.OK;
-                    while (!DialogThread.IsClosed(ref dr, ref cancel))
+                    while (!DialogThread.IsClosed(ref dr, ref showAgain))
                     {
                         System.Threading.Thread.Sleep(100);
                     }
-                    if (!cancel)
+                    if (!showAgain)
                     {
                         try
                         {
@@ -331,10 +331,10 @@ namespace SyriRel.Controls
             {
                 if (SettingsManager.getBoolOption("prompt_update"))
                 {
-                    bool cancel = false;
+                    bool showAgain = false;
                     DialogThread.Show(first.header, first.text);
                     DialogResult dr = DialogResult.OK;
-                    while (!DialogThread.IsClosed(ref dr, ref cancel))
+                    while (!DialogThread.IsClosed(ref dr, ref showAgain))
                     {
                         System.Threading.Thread.Sleep(100);
                     }
