@@ -34,20 +34,20 @@ namespace SyriRel.Controls.Dialogs
         /// Guards done, which is written by the worker thread and read by the timer on the UI
         /// thread.
         /// </summary>
-        private object o = new object();
+        private object doneLock = new object();
         
         private bool Done
         {
             get
             {
-                lock (o)
+                lock (doneLock)
                 {
                     return done;
                 }
             }
             set
             {
-                lock (o)
+                lock (doneLock)
                 {
                     done = value;
                 }
