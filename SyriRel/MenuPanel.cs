@@ -13,7 +13,7 @@ namespace SyriRel
     public class MenuPanel : UserControl
     {
         public delegate void SelectEventHandler(object sender, SyriRel.Controls.MenuEventArgs e);
-        private SelectEventHandler selectEventArgs;
+        private SelectEventHandler selectButtonHandlers;
         private System.ComponentModel.IContainer components;
         private SyriRel.Controls.HoverButton btnScan;
         private SyriRel.Controls.HoverButton btnBackup;
@@ -51,9 +51,9 @@ namespace SyriRel
             }
 
             // Fire the event
-            if (selectEventArgs != null && key != "")
+            if (selectButtonHandlers != null && key != "")
             {
-                selectEventArgs(this, new MenuEventArgs(key));
+                selectButtonHandlers(this, new MenuEventArgs(key));
             }
         }
 
@@ -62,25 +62,23 @@ namespace SyriRel
         {
             add
             {
-                SelectEventHandler handler = selectEventArgs;
+                SelectEventHandler handler = selectButtonHandlers;
                 SelectEventHandler comparand;
                 do
                 {
                     comparand = handler;
-                    SelectEventHandler value2 = (SelectEventHandler)Delegate.Combine(comparand, value);
-                    handler = System.Threading.Interlocked.CompareExchange<SelectEventHandler>(ref selectEventArgs, value2, comparand);
+                    handler = System.Threading.Interlocked.CompareExchange<SelectEventHandler>(ref selectButtonHandlers, (SelectEventHandler)Delegate.Combine(comparand, value), comparand);
                 }
                 while (handler != comparand);
             }
             remove
             {
-                SelectEventHandler handler = selectEventArgs;
+                SelectEventHandler handler = selectButtonHandlers;
                 SelectEventHandler comparand;
                 do
                 {
                     comparand = handler;
-                    SelectEventHandler value2 = (SelectEventHandler)Delegate.Remove(comparand, value);
-                    handler = System.Threading.Interlocked.CompareExchange<SelectEventHandler>(ref selectEventArgs, value2, comparand);
+                    handler = System.Threading.Interlocked.CompareExchange<SelectEventHandler>(ref selectButtonHandlers, (SelectEventHandler)Delegate.Remove(comparand, value), comparand);
                 }
                 while (handler != comparand);
             }
