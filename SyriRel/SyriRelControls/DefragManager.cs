@@ -33,39 +33,39 @@ namespace SyriRelControls
             bool result = false;
             if (key != null)
             {
-                string[] subKeys = null;
+                string[] commands = null;
 
                 // BootExecute may be a single string or a multi-string; it is read into an array
                 // either way.
                 if ( key.GetValueKind( "BootExecute" ) == RegistryValueKind.String )
                 {
-                    subKeys = new string[ 1 ];
-                    subKeys[ 0 ] = ( string )key.GetValue( "BootExecute" );
+                    commands = new string[ 1 ];
+                    commands[ 0 ] = ( string )key.GetValue( "BootExecute" );
                 }
                 else if ( key.GetValueKind( "BootExecute" ) == RegistryValueKind.MultiString )
                 {
-                    subKeys = (string[])key.GetValue("BootExecute");
+                    commands = (string[])key.GetValue("BootExecute");
                 }
                 else
                 {
                     // Any other value kind is treated as an empty list, so only the new entry is
                     // written.
-                    subKeys = new string[ 0 ];
+                    commands = new string[ 0 ];
                 }
 
-                if (subKeys != null)
+                if (commands != null)
                 {
                     // Resize array and move items, bcz we can't do insert.
-                    string[] newkeys = new string[subKeys.Length + 1];
+                    string[] newCommands = new string[commands.Length + 1];
                     // The entry is appended after the existing commands and saved as a
                     // multi-string. There is no duplicate check: each call adds another copy, and
                     // CancelDefrag removes every copy.
-                    for (int i = 0; i < subKeys.Length; i++)
-					    newkeys[i] = subKeys[i];
+                    for (int i = 0; i < commands.Length; i++)
+					    newCommands[i] = commands[i];
                     // Append our execute string as the last command to execute
-                    newkeys[subKeys.Length] = DefragmenterFileName;
+                    newCommands[commands.Length] = DefragmenterFileName;
                     // Save that value
-                    key.SetValue("BootExecute", newkeys);
+                    key.SetValue("BootExecute", newCommands);
 
                     // Set last start information
                     SettingsManager.setBoolOption("DefragmentScheduled", true);
@@ -93,13 +93,13 @@ namespace SyriRelControls
                         ArrayList entries = new ArrayList();
                         // Mono has no system folder (SystemDirectory is "") and listing "" throws:
                         // that is logged and the list stays empty.
-                        string[] dirs = new string[0];
-                        try { dirs = Directory.GetFiles(Environment.SystemDirectory); }
+                        string[] systemFiles = new string[0];
+                        try { systemFiles = Directory.GetFiles(Environment.SystemDirectory); }
                         catch (ArgumentException ex) { LogManager.Log(Modules.ERRORS, ex); }
-                        foreach (string d in dirs)
+                        foreach (string file in systemFiles)
                         {
-                            if (!d.Contains("."))
-                                entries.Add(d);
+                            if (!file.Contains("."))
+                                entries.Add(file);
                         }
 
                         // Add file names of system directory
@@ -128,26 +128,26 @@ namespace SyriRelControls
             RegistryKey key = RegistryUtil.GetWritableKey("HKLM\\SYSTEM\\CurrentControlSet\\Control\\Session Manager");
 			if (key != null)
             {
-				string[] subKeys = (string[])key.GetValue("BootExecute");
-				if (subKeys != null)
+				string[] commands = (string[])key.GetValue("BootExecute");
+				if (commands != null)
                 {
-					int x = 0;
-					for (int i = 0; i < subKeys.Length; i++)
-						if (subKeys[i] == DefragmenterFileName || subKeys[i] == "NatiDefr")
-							++x;
+					int removed = 0;
+					for (int i = 0; i < commands.Length; i++)
+						if (commands[i] == DefragmenterFileName || commands[i] == "NatiDefr")
+							++removed;
 
                     // Rewritten when an entry was removed, even if none is left
-					if (x > 0)
+					if (removed > 0)
                     {
-						string[] newKeys = new string[subKeys.Length - x];
-						int blah = 0;
+						string[] newCommands = new string[commands.Length - removed];
+						int kept = 0;
 
-						for (int i = 0; i < subKeys.Length; i++)
-							if (subKeys[i] != DefragmenterFileName && subKeys[i] != "NatiDefr")
-								newKeys[blah++] = subKeys[i];
+						for (int i = 0; i < commands.Length; i++)
+							if (commands[i] != DefragmenterFileName && commands[i] != "NatiDefr")
+								newCommands[kept++] = commands[i];
 
                         // Save it
-						key.SetValue("BootExecute", newKeys);
+						key.SetValue("BootExecute", newCommands);
 					}
 
                     // Cleared whenever BootExecute exists, even if nothing was removed.
