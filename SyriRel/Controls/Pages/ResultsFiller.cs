@@ -15,9 +15,9 @@ namespace SyriRel.Controls.Pages
     {
         /// <summary>
         /// Rebuilds dt with columns name, found, fixed and remaining, and adds each analyzer's
-        /// counts to t and f; callers should zero t and f first.
+        /// counts to totalFound and totalFixed; callers should zero them first.
         /// </summary>
-        public static void create(DataTable dt, ref int t, ref int f)
+        public static void create(DataTable dt, ref int totalFound, ref int totalFixed)
         {
 
             dt.Clear();
@@ -50,8 +50,8 @@ namespace SyriRel.Controls.Pages
                 row[2] = fixeed.ToString();
                 row[3] = (found - fixeed).ToString();
 
-                t += found;
-                f += fixeed;
+                totalFound += found;
+                totalFixed += fixeed;
 
                 dt.Rows.Add(row);
             }
@@ -105,10 +105,10 @@ namespace SyriRel.Controls.Pages
                         found += int.Parse(rk.GetValue("Found").ToString());
                 }
 
-                string xx;
+                string savedDate;
                 using (RegistryKey rs = RegistryUtil.GetWritableKey("HKLM\\SOFTWARE\\SyriRel\\Results"))
-                    xx = rs.GetValue("Date").ToString();
-                DateTime dt = DateTime.Parse(xx);
+                    savedDate = rs.GetValue("Date").ToString();
+                DateTime dt = DateTime.Parse(savedDate);
 
                 return "The last scan performed on " + dt.ToShortDateString() + " found " + found.ToString() + " errors.";
             }
