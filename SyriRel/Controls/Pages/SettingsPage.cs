@@ -333,7 +333,7 @@ namespace SyriRel.Controls.Pages
                 btnSchedule.Left = 200;
                 btnSchedule.Top = 150;
                 btnSchedule.Width = 150;
-                btnSchedule.Click += new EventHandler(b_Click);
+                btnSchedule.Click += new EventHandler(btnSchedule_Click);
                 btnSchedule.Font = new Font("Tahoma", 12, GraphicsUnit.Pixel);
                 
                 schedulerPanel.Controls.Add(description);
@@ -395,7 +395,7 @@ namespace SyriRel.Controls.Pages
             currentSection = "auto_scheduling";
         }
 
-        private void b_Click(object sender, EventArgs e)
+        private void btnSchedule_Click(object sender, EventArgs e)
         {
 
             Dialogs.wndScheduler scheduler = new SyriRel.Controls.Dialogs.wndScheduler();
@@ -459,7 +459,7 @@ namespace SyriRel.Controls.Pages
                 btnSubmit.Left = 200;
                 btnSubmit.Top = 150;
                 btnSubmit.Width = 150;
-                btnSubmit.Click += new EventHandler(b2_Click);
+                btnSubmit.Click += new EventHandler(btnSubmit_Click);
                 btnSubmit.Font = new Font("Tahoma", 12, GraphicsUnit.Pixel);
                 reportPanel.Controls.Add(description);
                 reportPanel.Controls.Add(btnSubmit);
@@ -516,7 +516,7 @@ namespace SyriRel.Controls.Pages
 
         }
 
-        private void b2_Click(object sender, EventArgs e)
+        private void btnSubmit_Click(object sender, EventArgs e)
         {
 
             Form sForm = new Dialogs.SendingForm();
@@ -576,7 +576,7 @@ namespace SyriRel.Controls.Pages
                 btnUpdate.Left = 200;
                 btnUpdate.Top = 150;
                 btnUpdate.Width = 150;
-                btnUpdate.Click += new EventHandler(b3_Click);
+                btnUpdate.Click += new EventHandler(btnUpdate_Click);
                 btnUpdate.Font = new Font("Tahoma", 12, GraphicsUnit.Pixel);
 
                 updatePanel.Controls.Add(description);
@@ -633,7 +633,7 @@ namespace SyriRel.Controls.Pages
             currentSection = "version_updates";
         }
 
-        private void b3_Click(object sender, EventArgs e)
+        private void btnUpdate_Click(object sender, EventArgs e)
         {
             VersionChecker.check(false);
         }
