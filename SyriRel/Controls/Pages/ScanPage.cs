@@ -192,7 +192,7 @@ namespace SyriRel.Controls.Pages
                 img.Top = 358;
                 img.Left = 220;
                 img.Cursor = Cursors.Hand;
-                img.Click += new EventHandler(img_Click);
+                img.Click += new EventHandler(imgScan_Click);
 
                 selectScanPanel.Controls.Add(img);
 
@@ -237,7 +237,7 @@ namespace SyriRel.Controls.Pages
 
         /// <summary>
         /// Writes the checkbox state straight into the analyzer's Enabled flag. That flag decides
-        /// what the next scan runs and what img_Click counts as work to do.
+        /// what the next scan runs and what imgScan_Click counts as work to do.
         /// </summary>
         void box_ChangeEvent(object sender, EventArgs e)
         {
@@ -288,7 +288,7 @@ namespace SyriRel.Controls.Pages
             currentSection = "scan";
         }
 
-        void img_Click(object sender, EventArgs e)
+        void imgScan_Click(object sender, EventArgs e)
         {
             // The scan is started only if at least one analyzer is enabled. With none enabled, a
             // warning is shown and nothing runs.
