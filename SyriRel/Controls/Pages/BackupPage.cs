@@ -22,12 +22,10 @@ namespace SyriRel.Controls.Pages
         {
             get
             {
-                bool value;
                 lock (draw_page_lock)
                 {
-                    value = backupsPageReady;
+                    return backupsPageReady;
                 }
-                return value;
             }
         }
 

@@ -19,12 +19,10 @@ namespace SyriRel.Controls.Pages
         {
             get
             {
-                bool value;
                 lock (draw_page_lock)
                 {
-                    value = serialPageReady;
+                    return serialPageReady;
                 }
-                return value;
             }
         }
         private IContainer components;

@@ -65,15 +65,13 @@ namespace SyriRel.Controls.Pages
         {
             get
             {
-                bool generalSettingsPageReady_;
                 // The ready flag is read under the same lock the Prepare methods hold, so a caller
                 // on another thread sees either the finished panel or no panel, never one
                 // half-built.
                 lock (draw_page_lock)
                 {
-                    generalSettingsPageReady_ = generalSettingsPageReady;
+                    return generalSettingsPageReady;
                 }
-                return generalSettingsPageReady_;
             }
         }
 
@@ -286,13 +284,10 @@ namespace SyriRel.Controls.Pages
         {
             get
             {
-                bool potentialResult;
                 lock (draw_page_lock)
                 {
-                    potentialResult = this.schedulerPageReady;
+                    return this.schedulerPageReady;
                 }
-
-                return potentialResult;
             }
         }
 
@@ -411,13 +406,10 @@ namespace SyriRel.Controls.Pages
         {
             get
             {
-                bool potentialResult;
                 lock (draw_page_lock)
                 {
-                    potentialResult = this.reportPageReady;
+                    return this.reportPageReady;
                 }
-
-                return potentialResult;
             }
         }
 
@@ -536,13 +528,10 @@ namespace SyriRel.Controls.Pages
         {
             get
             {
-                bool potentialResult;
                 lock (draw_page_lock)
                 {
-                    potentialResult = this.updatePageReady;
+                    return this.updatePageReady;
                 }
-
-                return potentialResult;
             }
         }
 
