@@ -65,15 +65,13 @@ namespace SyriRel.Controls.Pages
         {
             get
             {
-                bool generalSettingsPageReady_;
                 // The ready flag is read under the same lock the Prepare methods hold, so a caller
                 // on another thread sees either the finished panel or no panel, never one
                 // half-built.
                 lock (draw_page_lock)
                 {
-                    generalSettingsPageReady_ = generalSettingsPageReady;
+                    return generalSettingsPageReady;
                 }
-                return generalSettingsPageReady_;
             }
         }
 
@@ -286,13 +284,10 @@ namespace SyriRel.Controls.Pages
         {
             get
             {
-                bool potentialResult;
                 lock (draw_page_lock)
                 {
-                    potentialResult = this.schedulerPageReady;
+                    return this.schedulerPageReady;
                 }
-
-                return potentialResult;
             }
         }
 
@@ -333,7 +328,7 @@ namespace SyriRel.Controls.Pages
                 btnSchedule.Left = 200;
                 btnSchedule.Top = 150;
                 btnSchedule.Width = 150;
-                btnSchedule.Click += new EventHandler(b_Click);
+                btnSchedule.Click += new EventHandler(btnSchedule_Click);
                 btnSchedule.Font = new Font("Tahoma", 12, GraphicsUnit.Pixel);
                 
                 schedulerPanel.Controls.Add(description);
@@ -395,7 +390,7 @@ namespace SyriRel.Controls.Pages
             currentSection = "auto_scheduling";
         }
 
-        private void b_Click(object sender, EventArgs e)
+        private void btnSchedule_Click(object sender, EventArgs e)
         {
 
             Dialogs.wndScheduler scheduler = new SyriRel.Controls.Dialogs.wndScheduler();
@@ -411,13 +406,10 @@ namespace SyriRel.Controls.Pages
         {
             get
             {
-                bool potentialResult;
                 lock (draw_page_lock)
                 {
-                    potentialResult = this.reportPageReady;
+                    return this.reportPageReady;
                 }
-
-                return potentialResult;
             }
         }
 
@@ -459,7 +451,7 @@ namespace SyriRel.Controls.Pages
                 btnSubmit.Left = 200;
                 btnSubmit.Top = 150;
                 btnSubmit.Width = 150;
-                btnSubmit.Click += new EventHandler(b2_Click);
+                btnSubmit.Click += new EventHandler(btnSubmit_Click);
                 btnSubmit.Font = new Font("Tahoma", 12, GraphicsUnit.Pixel);
                 reportPanel.Controls.Add(description);
                 reportPanel.Controls.Add(btnSubmit);
@@ -516,7 +508,7 @@ namespace SyriRel.Controls.Pages
 
         }
 
-        private void b2_Click(object sender, EventArgs e)
+        private void btnSubmit_Click(object sender, EventArgs e)
         {
 
             Form sForm = new Dialogs.SendingForm();
@@ -536,13 +528,10 @@ namespace SyriRel.Controls.Pages
         {
             get
             {
-                bool potentialResult;
                 lock (draw_page_lock)
                 {
-                    potentialResult = this.updatePageReady;
+                    return this.updatePageReady;
                 }
-
-                return potentialResult;
             }
         }
 
@@ -576,7 +565,7 @@ namespace SyriRel.Controls.Pages
                 btnUpdate.Left = 200;
                 btnUpdate.Top = 150;
                 btnUpdate.Width = 150;
-                btnUpdate.Click += new EventHandler(b3_Click);
+                btnUpdate.Click += new EventHandler(btnUpdate_Click);
                 btnUpdate.Font = new Font("Tahoma", 12, GraphicsUnit.Pixel);
 
                 updatePanel.Controls.Add(description);
@@ -633,7 +622,7 @@ namespace SyriRel.Controls.Pages
             currentSection = "version_updates";
         }
 
-        private void b3_Click(object sender, EventArgs e)
+        private void btnUpdate_Click(object sender, EventArgs e)
         {
             VersionChecker.check(false);
         }
