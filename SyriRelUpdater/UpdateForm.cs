@@ -16,13 +16,13 @@ namespace SyriRelUpdater
 {
 	public partial class UpdateForm : Form
 	{
-		private string[] u;
+		private string[] urls;
 		private IList<string> list;
 		private int active;
 
 		public UpdateForm(string[] urls)
 		{
-			this.u = urls;
+			this.urls = urls;
 			InitializeComponent();
 		}
 
@@ -36,7 +36,7 @@ namespace SyriRelUpdater
 			WebClient wc = new WebClient();
 			wc.DownloadFileCompleted += new AsyncCompletedEventHandler(wc_DownloadFileCompleted);
 			wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(wc_DownloadProgressChanged);
-			wc.DownloadFileAsync(new Uri(u[active]), Store.Path + @"\temp\update" + active + ".zip");
+			wc.DownloadFileAsync(new Uri(urls[active]), Store.Path + @"\temp\update" + active + ".zip");
 		}
 
 		private void wc_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
@@ -92,7 +92,7 @@ namespace SyriRelUpdater
 				}
 
 				active++;
-				if (active == u.Length)
+				if (active == urls.Length)
 				{
 					if (list != null)
 					{
@@ -117,7 +117,7 @@ namespace SyriRelUpdater
 					WebClient wc = new WebClient();
 					wc.DownloadFileCompleted += new AsyncCompletedEventHandler(wc_DownloadFileCompleted);
 					wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(wc_DownloadProgressChanged);
-					wc.DownloadFileAsync(new Uri(u[active]), Store.Path + @"\temp\update" + active + ".zip");
+					wc.DownloadFileAsync(new Uri(urls[active]), Store.Path + @"\temp\update" + active + ".zip");
 				}
 			}
 			catch (Exception ex)
