@@ -17,7 +17,7 @@ namespace SyriRelUpdater
 	public partial class UpdateForm : Form
 	{
 		private string[] urls;
-		private IList<string> list;
+		private IList<string> stopped;
 		private int active;
 
 		public UpdateForm(string[] urls)
@@ -55,10 +55,10 @@ namespace SyriRelUpdater
 
 				if (active == 0)
 				{
-					list = new List<string>();
+					stopped = new List<string>();
 					for (int j = 0; j < apps.Length; j++)
 					{
-						if (Helper.IsRunning(apps[j])) { Helper.KillProcess(apps[j]); list.Add(apps[j]); }
+						if (Helper.IsRunning(apps[j])) { Helper.KillProcess(apps[j]); stopped.Add(apps[j]); }
 					}
 				}
 
@@ -94,9 +94,9 @@ namespace SyriRelUpdater
 				active++;
 				if (active == urls.Length)
 				{
-					if (list != null)
+					if (stopped != null)
 					{
-						foreach (string str in list)
+						foreach (string str in stopped)
 						{
 							if (str != "SyriRel")
 							{ Helper.StartProcess(Store.Path + @"\" + str + ".exe", ""); }
@@ -124,9 +124,9 @@ namespace SyriRelUpdater
 			{
 				MessageBox.Show("Autoupdate error #00121: file unreachable." + Environment.NewLine + "Please contact support." + ex.Message);
 				// The programs the update stopped are started again, as after a whole update.
-				if (list != null)
+				if (stopped != null)
 				{
-					foreach (string str in list)
+					foreach (string str in stopped)
 					{ Helper.StartProcess(Store.Path + @"\" + str + ".exe", str != "SyriRel" ? "" : "-updated"); }
 				}
 			}
