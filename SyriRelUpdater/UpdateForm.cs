@@ -16,13 +16,13 @@ namespace SyriRelUpdater
 {
 	public partial class UpdateForm : Form
 	{
-		private string[] u;
-		private IList<string> list;
+		private string[] urls;
+		private IList<string> stopped;
 		private int active;
 
 		public UpdateForm(string[] urls)
 		{
-			this.u = urls;
+			this.urls = urls;
 			InitializeComponent();
 		}
 
@@ -36,7 +36,7 @@ namespace SyriRelUpdater
 			WebClient wc = new WebClient();
 			wc.DownloadFileCompleted += new AsyncCompletedEventHandler(wc_DownloadFileCompleted);
 			wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(wc_DownloadProgressChanged);
-			wc.DownloadFileAsync(new Uri(u[active]), Store.Path + @"\temp\update" + active + ".zip");
+			wc.DownloadFileAsync(new Uri(urls[active]), Store.Path + @"\temp\update" + active + ".zip");
 		}
 
 		private void wc_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
@@ -55,10 +55,10 @@ namespace SyriRelUpdater
 
 				if (active == 0)
 				{
-					list = new List<string>();
+					stopped = new List<string>();
 					for (int j = 0; j < apps.Length; j++)
 					{
-						if (Helper.IsRunning(apps[j])) { Helper.KillProcess(apps[j]); list.Add(apps[j]); }
+						if (Helper.IsRunning(apps[j])) { Helper.KillProcess(apps[j]); stopped.Add(apps[j]); }
 					}
 				}
 
@@ -92,11 +92,11 @@ namespace SyriRelUpdater
 				}
 
 				active++;
-				if (active == u.Length)
+				if (active == urls.Length)
 				{
-					if (list != null)
+					if (stopped != null)
 					{
-						foreach (string str in list)
+						foreach (string str in stopped)
 						{
 							if (str != "SyriRel")
 							{ Helper.StartProcess(Store.Path + @"\" + str + ".exe", ""); }
@@ -117,16 +117,16 @@ namespace SyriRelUpdater
 					WebClient wc = new WebClient();
 					wc.DownloadFileCompleted += new AsyncCompletedEventHandler(wc_DownloadFileCompleted);
 					wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(wc_DownloadProgressChanged);
-					wc.DownloadFileAsync(new Uri(u[active]), Store.Path + @"\temp\update" + active + ".zip");
+					wc.DownloadFileAsync(new Uri(urls[active]), Store.Path + @"\temp\update" + active + ".zip");
 				}
 			}
 			catch (Exception ex)
 			{
 				MessageBox.Show("Autoupdate error #00121: file unreachable." + Environment.NewLine + "Please contact support." + ex.Message);
 				// The programs the update stopped are started again, as after a whole update.
-				if (list != null)
+				if (stopped != null)
 				{
-					foreach (string str in list)
+					foreach (string str in stopped)
 					{ Helper.StartProcess(Store.Path + @"\" + str + ".exe", str != "SyriRel" ? "" : "-updated"); }
 				}
 			}
