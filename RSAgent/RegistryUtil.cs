@@ -88,9 +88,7 @@ namespace RSAgent
 
         public static RegistryKey GetHiveRegistryKey(string name)
         {
-            string n = (name);
-
-            switch (n)
+            switch (name)
             {
                 case "HKCR":
                 case "HKEY_CLASSES_ROOT":
