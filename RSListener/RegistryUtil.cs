@@ -140,20 +140,20 @@ namespace RSListener
 
         public static RegistryKey CreateKey(string key)
         {
-            RegistryKey closeHiveKey = null;
+            RegistryKey result = null;
             string subKey = null;
-            RegistryKey openedRegistryKeyValue = GetHive(key, out subKey);
+            RegistryKey hive = GetHive(key, out subKey);
             try
             {
                 // Opening first lets an existing key be returned without needing write access to
                 // create it.
-                closeHiveKey = openedRegistryKeyValue.OpenSubKey(subKey);
-                if (closeHiveKey != null)
+                result = hive.OpenSubKey(subKey);
+                if (result != null)
                 {
-                    return closeHiveKey;
+                    return result;
                 }
-                closeHiveKey = openedRegistryKeyValue.CreateSubKey(subKey);
-                return closeHiveKey;
+                result = hive.CreateSubKey(subKey);
+                return result;
 
             }
             catch (Exception ex)
@@ -164,7 +164,7 @@ namespace RSListener
             finally
             {
                 // Only the hive is closed here; the key returned stays open for the caller.
-                openedRegistryKeyValue.Close();
+                hive.Close();
             }
         }
         /// <summary>
