@@ -7,13 +7,13 @@ namespace RSListener
     {
         public static RegistryKey GetKey(string path)
         {
-            string text;
-            RegistryKey registryKey = GetHive(path, out text);
+            string subPath;
+            RegistryKey registryKey = GetHive(path, out subPath);
             try
             {
                 // A bare hive name returns the shared hive key itself, which must not be closed by
                 // callers; a subkey returns null when absent.
-                return (text == string.Empty) ? registryKey : registryKey.OpenSubKey(text);
+                return (subPath == string.Empty) ? registryKey : registryKey.OpenSubKey(subPath);
             }
             catch (Exception e)
             {
@@ -22,7 +22,7 @@ namespace RSListener
             finally
             {
                 // The hive is closed only when a subkey was opened from it.
-                if (text != string.Empty)
+                if (subPath != string.Empty)
                 {
                     registryKey.Close();
                 }
@@ -31,11 +31,11 @@ namespace RSListener
 
         public static RegistryKey GetWritableKey(string path)
         {
-            string text;
-            RegistryKey registryKey = GetHive(path, out text);
+            string subPath;
+            RegistryKey registryKey = GetHive(path, out subPath);
             try
             {
-                return (text == string.Empty) ? registryKey : registryKey.OpenSubKey(text, true);
+                return (subPath == string.Empty) ? registryKey : registryKey.OpenSubKey(subPath, true);
             }
             catch (Exception e)
             {
@@ -43,7 +43,7 @@ namespace RSListener
             }
             finally
             {
-                if (text != string.Empty)
+                if (subPath != string.Empty)
                 {
                     registryKey.Close();
                 }
