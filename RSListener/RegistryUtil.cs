@@ -67,16 +67,16 @@ namespace RSListener
 
             }
             // No backslash means the whole path is a hive name and subPath is empty.
-            int values = path.IndexOf('\\');
-            if (values < 0)
+            int offset = path.IndexOf('\\');
+            if (offset < 0)
             {
                 hive = path;
                 subPath = String.Empty;
             }
             else
             {
-                hive = path.Substring(0, values);
-                subPath = path.Substring(values + 1);
+                hive = path.Substring(0, offset);
+                subPath = path.Substring(offset + 1);
             }
             return GetHiveRegistryKey(hive);
         }
