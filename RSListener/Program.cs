@@ -16,12 +16,12 @@ namespace RSListener
                 // the loop and the program.
                 while (true)
                 {
-                    Process[] localByName = Process.GetProcesses();
+                    Process[] processes = Process.GetProcesses();
                     bool rsStarter = false;
                     bool scanner = false;
                     // Matches on process name without extension, so any process named RSStarter or
                     // SyriRel counts.
-                    foreach(Process process in localByName)
+                    foreach(Process process in processes)
                     {
                         if (process.ProcessName == "RSStarter")
                         {
