@@ -7,13 +7,13 @@ namespace RSListener
     {
         public static RegistryKey GetKey(string path)
         {
-            string text;
-            RegistryKey registryKey = GetHive(path, out text);
+            string subPath;
+            RegistryKey registryKey = GetHive(path, out subPath);
             try
             {
                 // A bare hive name returns the shared hive key itself, which must not be closed by
                 // callers; a subkey returns null when absent.
-                return (text == string.Empty) ? registryKey : registryKey.OpenSubKey(text);
+                return (subPath == string.Empty) ? registryKey : registryKey.OpenSubKey(subPath);
             }
             catch (Exception e)
             {
@@ -22,7 +22,7 @@ namespace RSListener
             finally
             {
                 // The hive is closed only when a subkey was opened from it.
-                if (text != string.Empty)
+                if (subPath != string.Empty)
                 {
                     registryKey.Close();
                 }
@@ -31,11 +31,11 @@ namespace RSListener
 
         public static RegistryKey GetWritableKey(string path)
         {
-            string text;
-            RegistryKey registryKey = GetHive(path, out text);
+            string subPath;
+            RegistryKey registryKey = GetHive(path, out subPath);
             try
             {
-                return (text == string.Empty) ? registryKey : registryKey.OpenSubKey(text, true);
+                return (subPath == string.Empty) ? registryKey : registryKey.OpenSubKey(subPath, true);
             }
             catch (Exception e)
             {
@@ -43,7 +43,7 @@ namespace RSListener
             }
             finally
             {
-                if (text != string.Empty)
+                if (subPath != string.Empty)
                 {
                     registryKey.Close();
                 }
@@ -67,16 +67,16 @@ namespace RSListener
 
             }
             // No backslash means the whole path is a hive name and subPath is empty.
-            int values = path.IndexOf('\\');
-            if (values < 0)
+            int offset = path.IndexOf('\\');
+            if (offset < 0)
             {
                 hive = path;
                 subPath = String.Empty;
             }
             else
             {
-                hive = path.Substring(0, values);
-                subPath = path.Substring(values + 1);
+                hive = path.Substring(0, offset);
+                subPath = path.Substring(offset + 1);
             }
             return GetHiveRegistryKey(hive);
         }
@@ -140,20 +140,20 @@ namespace RSListener
 
         public static RegistryKey CreateKey(string key)
         {
-            RegistryKey closeHiveKey = null;
+            RegistryKey result = null;
             string subKey = null;
-            RegistryKey openedRegistryKeyValue = GetHive(key, out subKey);
+            RegistryKey hive = GetHive(key, out subKey);
             try
             {
                 // Opening first lets an existing key be returned without needing write access to
                 // create it.
-                closeHiveKey = openedRegistryKeyValue.OpenSubKey(subKey);
-                if (closeHiveKey != null)
+                result = hive.OpenSubKey(subKey);
+                if (result != null)
                 {
-                    return closeHiveKey;
+                    return result;
                 }
-                closeHiveKey = openedRegistryKeyValue.CreateSubKey(subKey);
-                return closeHiveKey;
+                result = hive.CreateSubKey(subKey);
+                return result;
 
             }
             catch (Exception ex)
@@ -164,7 +164,7 @@ namespace RSListener
             finally
             {
                 // Only the hive is closed here; the key returned stays open for the caller.
-                openedRegistryKeyValue.Close();
+                hive.Close();
             }
         }
         /// <summary>
