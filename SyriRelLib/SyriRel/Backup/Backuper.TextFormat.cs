@@ -37,12 +37,12 @@ namespace SyriRel.Backup
                         RegistryKey rk = RegistryUtil.GetWritableKey(strKey);
                         String name = tr.ReadLine();
                         String kind = tr.ReadLine();
-                        RegistryValueKind rkind = (RegistryValueKind)RegistryValueKind.Unknown;
+                        RegistryValueKind rkind = RegistryValueKind.Unknown;
 
 
                         if (RegistryValueKind.Binary.ToString() == kind)
                         {
-                            rkind = (RegistryValueKind)RegistryValueKind.Binary;
+                            rkind = RegistryValueKind.Binary;
                             // Binary data is stored as a length line followed by one decimal byte
                             // per line, matching writeKey.
                             int len = int.Parse(tr.ReadLine());
@@ -56,21 +56,21 @@ namespace SyriRel.Backup
                         else
                             if (RegistryValueKind.DWord.ToString() == kind)
                             {
-                                rkind = (RegistryValueKind)RegistryValueKind.DWord;
+                                rkind = RegistryValueKind.DWord;
                                 Int32 value = Int32.Parse(tr.ReadLine());
                                 rk.SetValue(name, value, rkind);
                             }
                             else
                                 if (RegistryValueKind.QWord.ToString() == kind)
                                 {
-                                    rkind = (RegistryValueKind)RegistryValueKind.QWord;
+                                    rkind = RegistryValueKind.QWord;
                                     Int64 value = Int64.Parse(tr.ReadLine());
                                     rk.SetValue(name, value, rkind);
                                 }
                                 else
                                     if (RegistryValueKind.MultiString.ToString() == kind)
                                     {
-                                        rkind = (RegistryValueKind)RegistryValueKind.MultiString;
+                                        rkind = RegistryValueKind.MultiString;
                                         String[] m = new String[int.Parse(tr.ReadLine())];
                                         for (int k = 0; k < m.Length; k++)
                                         {
@@ -86,19 +86,19 @@ namespace SyriRel.Backup
 
                                     if (RegistryValueKind.ExpandString.ToString() == kind)
                                     {
-                                        rkind = (RegistryValueKind)RegistryValueKind.ExpandString;
+                                        rkind = RegistryValueKind.ExpandString;
                                     }
                                     if (RegistryValueKind.MultiString.ToString() == kind)
                                     {
-                                        rkind = (RegistryValueKind)RegistryValueKind.MultiString;
+                                        rkind = RegistryValueKind.MultiString;
                                     }
                                     if (RegistryValueKind.String.ToString() == kind)
                                     {
-                                        rkind = (RegistryValueKind)RegistryValueKind.String;
+                                        rkind = RegistryValueKind.String;
                                     }
                                     if (RegistryValueKind.Unknown.ToString() == kind)
                                     {
-                                        rkind = (RegistryValueKind)RegistryValueKind.Unknown;
+                                        rkind = RegistryValueKind.Unknown;
                                     }
 
                                     rk.SetValue(name, value, rkind);
