@@ -115,9 +115,9 @@ namespace SyriRel.Backup
                     }
                 }
             }
-            catch (Exception rik)
+            catch (Exception e)
             {
-                LogManager.Log(Modules.ERRORS, rik);
+                LogManager.Log(Modules.ERRORS, e);
             }
 
         }
