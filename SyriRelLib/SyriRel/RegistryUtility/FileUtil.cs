@@ -25,8 +25,7 @@ namespace SyriRel.RegistryUtility
             // buffer stays empty and "" is returned.
             StringBuilder longName = new StringBuilder(256);
 
-            uint returnValue = (uint)longName.Capacity;
-            GetLongPathName(shortName, longName, returnValue);
+            GetLongPathName(shortName, longName, (uint)longName.Capacity);
 
             return longName.ToString();
         }

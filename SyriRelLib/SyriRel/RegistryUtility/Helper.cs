@@ -26,7 +26,7 @@ namespace SyriRel.RegistryUtility
         public static bool checkString(string s)
         {
             // True only for a non-null, non-empty string.
-            if ( checkNull( (object)s) && ( s != "") )
+            if ( checkNull( s) && ( s != "") )
             {
                 return true;
             }
