@@ -102,11 +102,11 @@ namespace UpdatableRSUtil
                 BinaryFormatter bf = new BinaryFormatter();
                 // The binder rejects any type outside the backup classes and a few basic types.
                 bf.Binder = new BackupTypeBinder();
-                RegistryKeyBackup children = null;
+                RegistryKeyBackup backup = null;
                 while (fs.Position < fs.Length)
                 {
-                    children = (RegistryKeyBackup)bf.Deserialize(fs);
-                    this.RestoreValues(children);
+                    backup = (RegistryKeyBackup)bf.Deserialize(fs);
+                    this.RestoreValues(backup);
                 }
             }
         }
